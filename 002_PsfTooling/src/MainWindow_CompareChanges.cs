@@ -1,0 +1,740 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Windows;
+using Microsoft.Win32;
+using IWshRuntimeLibrary;
+using PsfJson;
+using PsfTooling.UserControlComponents;
+
+namespace PsfTooling
+
+{
+    public partial class MainWindow : Window
+    {
+        /// <summary>
+        /// Returns the script path unchanged for a UNC path or a different drive; otherwise it
+        /// rewrites it under %MsixPackageRoot%. TargetPath and ForceCWD are read only in the drive
+        /// check or not at all, and a null UseVFSRef is treated the same as false.
+        /// </summary>
+        private string FixUpScriptFileReference(
+            string ScriptPath,
+            string TargetPath,
+            string PvadFolder,
+            bool? UseVFSRef,
+            bool? ForceCWD)
+        {
+            // Implements patch rules - Caller must decide if a fix should be done
+            // path to 	%PACKAGEROOT%\<Frag1>\...\<FragN>\<LAST>
+
+            // No fix for network path.
+            if (ScriptPath.StartsWith(@"\\"))
+                return ScriptPath;
+
+            // No fix if script and target are on different drives.
+            if (ScriptPath[1] == ':')
+            {
+                // ScriptPath[1] is read only after the network-path check, so a script path
+                // shorter than two characters throws here; TargetPath[1] has the same
+                // two-character precondition, and an empty TargetPath throws.
+                if (TargetPath[1] == ':')
+                {
+                    // The drive letters are compared as exact characters, so "c:" and "C:" count
+                    // as different drives and the script path comes back unchanged.
+                    if (!TargetPath[0].Equals(ScriptPath[0]))
+                        return ScriptPath;
+                }
+            }
+
+            // C)Through VFS
+            if (UseVFSRef == true)
+            {
+                // cFileName does the path rewriting; this method only prefixes the result, so the
+                // returned form depends on what ConvertToVFS produces.
+                cFileName fnt = new cFileName(ScriptPath);
+                fnt.ConvertToVFS();
+
+                // The prefix is added with a single backslash, so a VFS name that already starts
+                // with a backslash would give a doubled separator.
+                return "%MsixPackageRoot%\\" + fnt.GetFullName();
+            }
+            else
+            {
+                // A)From Right with Root or
+                // B)Left with PVAD as Base            
+                cFileName fnt = new cFileName(ScriptPath);
+                // The path is made relative to the PVAD folder, so PvadFolder is expected to hold
+                // the base the script sits under.
+                fnt.ConvertToRelative(PvadFolder);
+                // Both branches return "%MsixPackageRoot%\" followed by the converted name, so
+                // every patched path resolves from the package root at run time.
+                return "%MsixPackageRoot%\\" + fnt.GetFullName();
+
+            }
+
+        }
+
+
+
+        private void Button_Click_JsonConfig_CloseView(object sender, RoutedEventArgs e)
+        {
+            HideOverlays();
+            UC_ActionOverlay.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Every overlay is hidden before one is shown, so exactly one overlay is visible after
+        /// each menu action.
+        /// </summary>
+        private void HideOverlays()
+        {
+            UC_JsonConfigOverlay.Visibility = Visibility.Hidden;
+            UC_ShortcutsOverlay.Visibility = Visibility.Hidden;
+            UC_ExecutablesOverlay.Visibility = Visibility.Hidden;
+            UC_FTAsOverlay.Visibility = Visibility.Hidden;
+            UC_ActionOverlay.Visibility = Visibility.Hidden;
+            UC_OptionsOverlay.Visibility = Visibility.Hidden;
+            UC_EverythingOverlay.Visibility = Visibility.Hidden;
+        }
+        private void AdjustMenusAndButtons()
+        {
+            // Simple mode offers only the combined Fix Everything entry; advanced mode shows the
+            // separate wizards and hides that entry. Each item's visibility and enabled state are
+            // kept in step.
+            if (!PsfToolingConfiguration.UseAdvancedMode)
+            {
+                _Menu_Header_File.Visibility = Visibility.Hidden;
+                _Menu_Header_Wizards.Header = "Wizard";
+                // In advanced mode the wizards header is never set back to Visible here, so it
+                // stays hidden once simple mode has hidden it.
+                _Menu_Header_Wizards.Visibility = Visibility.Hidden;
+                _Menu_Fix_Shortcuts.Visibility = Visibility.Hidden;
+                _Menu_Fix_Shortcuts.IsEnabled = false;
+                _Menu_Fix_Executables.Visibility = Visibility.Hidden;
+                _Menu_Fix_Executables.IsEnabled = false;
+                _Menu_Fix_FTAs.Visibility = Visibility.Hidden;
+                _Menu_Fix_FTAs.IsEnabled = false;
+                _Menu_Fix_Everything.Visibility = Visibility.Visible;
+                _Menu_Fix_Everything.IsEnabled = true;
+            }
+            else
+            {
+                _Menu_Header_File.Visibility = Visibility.Visible;
+                _Menu_Header_Wizards.Header = "Wizards";
+                _Menu_Fix_Shortcuts.Visibility = Visibility.Visible;
+                _Menu_Fix_Shortcuts.IsEnabled = true;
+                _Menu_Fix_Executables.Visibility = Visibility.Visible;
+                _Menu_Fix_Executables.IsEnabled = true;
+                _Menu_Fix_FTAs.Visibility = Visibility.Visible;
+                _Menu_Fix_FTAs.IsEnabled = true;
+                _Menu_Fix_Everything.Visibility = Visibility.Hidden;
+                _Menu_Fix_Everything.IsEnabled = false;
+            }
+        }
+        private void MenuItem_File_New(object sender, RoutedEventArgs e)
+        {
+            config = new PsfJson.PsfJson();
+            UC_JsonConfigInstance.jcfile.Text = config.OrigFile;
+            HideOverlays();
+            UC_JsonConfigOverlay.Visibility = Visibility.Visible;
+            ChangesInProgress = true;
+        }
+
+        /// <summary>
+        /// The JSON editor is shown and ChangesInProgress is set even when the dialog is cancelled
+        /// or the read fails, so config may be a fresh empty object at that point.
+        /// </summary>
+        private void MenuItem_File_Edit(object sender, RoutedEventArgs e)
+		{
+            OpenFileDialog dlg = new OpenFileDialog()
+            {
+                Title = "Select the AppV package file to edit.",
+                Filter = "All JSON Files|*.json|All Files|*.*",
+                Multiselect = false
+            };
+            if (dlg.ShowDialog() == true)
+            {
+                EditedJsonConfigFilename = dlg.FileName;
+                config = new PsfJson.PsfJson();
+                // The return value is not used; success is judged only by readErrorInfo being
+                // null.
+                bool r = config.ReadFile(EditedJsonConfigFilename);
+                if (config.readErrorInfo != null)
+                    MessageBox.Show(config.readErrorInfo.FormatError(), "PsfTooling", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                else
+                {
+                    UC_JsonConfigInstance.jcfile.Text = config.OrigFile;
+                }
+            }
+
+            HideOverlays();
+            UC_JsonConfigOverlay.Visibility = Visibility.Visible;
+            ChangesInProgress = true;
+        }
+
+        private void MenuItem_File_Save(object sender, RoutedEventArgs e)
+		{
+            // With no file name yet, Save falls through to Save As. If that dialog is cancelled,
+            // the overlays are still hidden and ChangesInProgress is still cleared here.
+            if (EditedJsonConfigFilename == null)
+            {
+                MenuItem_File_SaveAs( sender,  e);
+            }
+            else
+            {
+                // After a save, the config, the editor text and the file name are cleared, so the
+                // next save with nothing loaded dereferences a null config.
+                config.WriteFile(EditedJsonConfigFilename);
+                UC_JsonConfigInstance.jcfile.Text = "";
+                config = null;
+                EditedJsonConfigFilename = null;
+            }
+            HideOverlays();
+            ChangesInProgress = false;
+        }
+		private void MenuItem_File_SaveAs(object sender, RoutedEventArgs e)
+		{
+            SaveFileDialog dlg = new SaveFileDialog()
+            {
+                Title = "Save file as...",
+                Filter = "All JSON Files|*.json|All Files|*.*"
+            };
+
+            if (dlg.ShowDialog() == true)
+            {
+                string fn = dlg.FileName;
+                config.WriteFile(fn);
+                config = null;
+                UC_JsonConfigInstance.jcfile.Text = "";
+                EditedJsonConfigFilename = null;
+                HideOverlays();
+                ChangesInProgress = false;
+            }
+
+
+        }
+
+        private void MenuItem_Fix_Shortcuts(object sender, RoutedEventArgs e)
+		{
+            UC_ShortcutsInstance.Setup(PsfToolingConfiguration, UsePVADStyle.IsChecked == true, PVAD.Text);
+            HideOverlays();
+            UC_ShortcutsOverlay.Visibility = Visibility.Visible;
+            HaveUsedShortcutsWiz = true;
+        }
+
+  
+        private void MenuItem_Fix_Executables(object sender, RoutedEventArgs e)
+        {
+            UC_ExecutablesInstance.Setup(PsfToolingConfiguration,PVAD.Text, PVAD_PotentialItems, PsfToolingConfiguration.SearchMinutes, UsePVADStyle.IsChecked == true,config);
+            // The executables page is seeded from the shortcuts wizard only the first time it
+            // opens, so later visits keep the user's own edits.
+            if (!HaveUsedExecutablesWiz && HaveUsedShortcutsWiz)
+                UC_ExecutablesInstance.SetUIFromPsfConfigs(UC_ShortcutsInstance.SetPsfConfigsFromUI());
+            HideOverlays();
+            UC_ExecutablesOverlay.Visibility = Visibility.Visible;
+            HaveUsedExecutablesWiz = true; 
+        }
+
+        private void MenuItem_Fix_FTAs(object sender, RoutedEventArgs e)
+		{
+            UC_FTAsInstance.Setup(PsfToolingConfiguration, PVAD_PotentialItems, UsePVADStyle.IsChecked == true, PVAD.Text);
+
+            // This follows the same first-visit seeding rule as the executables wizard.
+            if (!HaveUsedFTAsWiz && HaveUsedShortcutsWiz)
+                UC_FTAsInstance.SetUIFromPsfConfigs(UC_ShortcutsInstance.SetPsfConfigsFromUI());
+            HideOverlays();
+            UC_FTAsOverlay.Visibility = Visibility.Visible;
+            HaveUsedFTAsWiz = true;
+        }
+        private void MenuItem_Fix_Everything(object sender, RoutedEventArgs e)
+		{
+            StartupFixEverything();
+        }
+
+        private void StartupFixEverything()
+        {
+            // The apply button starts disabled and is handed to the control, which decides when it
+            // becomes enabled.
+            ApplyEverythingButton.IsEnabled = false;
+            UC_EverythingInstance.Setup(PsfToolingConfiguration, UsePVADStyle.IsChecked == true,PVAD.Text, PVAD_PotentialItems,PsfToolingConfiguration.SearchMinutes, config, ApplyEverythingButton);
+            HideOverlays();
+            UC_EverythingOverlay.Visibility = Visibility.Visible;
+        }
+
+        private void MenuItem_ViewJson(object sender, RoutedEventArgs e)
+		{
+            ViewJson();
+        }
+        public void ViewJson()
+        {
+            HideOverlays();
+            UC_JsonConfigOverlay.Visibility = Visibility.Visible;
+        }
+
+        private void MenuItem_ViewChanges(object sender, RoutedEventArgs e)
+		{
+            // The actions view is built by a preview run (DontPerform true), so opening it writes
+            // nothing.
+            ImplementFixes(true);
+            HideOverlays();
+            UC_ActionOverlay.Visibility = Visibility.Visible;
+        }
+		private void MenuItem_About(object sender, RoutedEventArgs e)
+		{
+
+            AboutPsfTooling about = new AboutPsfTooling();
+            about.Show();
+        }
+
+        private void MenuItem_Options(object sender, RoutedEventArgs e)
+        {
+            UC_OptionsInstance.TimeSpan.Text = PsfToolingConfiguration.SearchMinutes.ToString();
+            UC_OptionsInstance.DefRedirBase.Text = PsfToolingConfiguration.DefRedirBase;
+            UC_OptionsInstance.UseAdvancedMode.IsChecked = PsfToolingConfiguration.UseAdvancedMode;
+            HideOverlays();
+            UC_OptionsOverlay.Visibility = Visibility.Visible;
+        }
+        private void MenuItem_Exit(object sender, RoutedEventArgs e)
+        {
+            // Exit does nothing while changes are in progress, and no prompt is shown.
+            if (!ChangesInProgress)
+                Close();
+        }
+        /// <summary>
+        /// Writes config.json into targetfolder. The target path is joined with a fixed backslash,
+        /// so targetfolder should not end in one.
+        /// </summary>
+        private void Create_PsfConfigJson(bool DontPerform, string targetfolder)
+        {
+            string TargetFile = targetfolder+ "\\config.json";
+            // One action is always recorded, both in preview (DontPerform true) and in a real run,
+            // so the action list matches what will be, or was, applied.
+            Action cc = new Action()
+            {
+                ActionType = ActionTypes.JsonConfigAdded,
+            };
+            if (EditedJsonConfigFilename != null)
+            {
+                cc.SourceFile = EditedJsonConfigFilename;
+            }
+            else
+            {
+                cc.SourceFile = "No source file, this is a new file.";
+            }
+            cc.DestinationFile = TargetFile;
+            
+            if (!DontPerform)
+            {
+                try
+                {
+                    // When config is null nothing is written, yet the action is still marked OK.
+                    if (config != null)
+                    {
+                        // What gets written is the text currently in the editor box, not only the
+                        // parsed config, so edits made there are kept.
+                        config.WriteFile(targetfolder + "\\config.json", UC_JsonConfigInstance.jcfile.Text);
+                    }
+                    cc.ActionResult = ActionResults.OK;
+                   
+                }
+                catch (Exception go)
+                {
+                    Debug.WriteLine("PsfTooling: CreatePsfJson: " + go.Message);
+                    cc.ActionResult = ActionResults.Error;
+                    cc.Notes = go.Message;
+                }
+            }
+            // An action with the same identity is replaced rather than duplicated, so running a
+            // preview and then the real run leaves one entry per change. A replaced entry moves to
+            // the front of the list.
+            Action same = FindSameAction(cc);
+            if (same != null)
+            {
+                UC_ActionsInstance.ActionList.Remove(same);
+                UC_ActionsInstance.ActionList.Insert(0, cc);
+            }
+            else {
+                UC_ActionsInstance.ActionList.Add(cc);
+            }
+
+        }
+        
+
+        /// <summary>
+        /// Creates a new .lnk at sc.FullName through the Windows Script Host. CreateShortcut also
+        /// opens an existing file, so a shortcut already at that path is overwritten when Save
+        /// runs.
+        /// </summary>
+        private void CreateLinkFile(bool DontPerform, PsfShortcut sc)
+        {
+            Action cc = new Action()
+            {
+                ActionType = ActionTypes.FileAdded,
+                SourceFile = "No source file, this is a new file.",
+                DestinationFile = sc.FullName
+            };
+            if (!DontPerform)
+            {
+                try
+                {
+                    WshShell wsh = new WshShell();
+                    
+                    IWshRuntimeLibrary.IWshShortcut sh = (IWshRuntimeLibrary.IWshShortcut) wsh.CreateShortcut(sc.FullName);
+                    if (sh != null)
+                    {
+                        // Only non-null properties are copied, so null fields keep the Windows
+                        // Script Host defaults, or the existing values when the file is already
+                        // there. WindowStyle is always copied because it is not a nullable
+                        // reference.
+                        if (sc.Arguments != null)
+                            sh.Arguments = sc.Arguments;
+                        if (sc.Description != null)
+                            sh.Description = sc.Description;
+                        if (sc.Hotkey != null)
+                            sh.Hotkey = sc.Hotkey;
+                        if (sc.IconLocation != null)
+                            sh.IconLocation = sc.IconLocation;
+                        if (sc.TargetPath != null)
+                            sh.TargetPath = sc.TargetPath;
+                        sh.WindowStyle = sc.WindowStyle;
+                        if (sc.WorkingDirectory != null)
+                            sh.WorkingDirectory = sc.WorkingDirectory;
+                        sh.Save();
+                        cc.ActionResult = ActionResults.OK;
+                    }
+                    else
+                    {
+                        cc.ActionResult = ActionResults.Error;
+                        cc.Notes = "Unable to create lnk file.";
+                    }
+                }
+                catch (Exception go)
+                {
+                    Debug.WriteLine("PsfTooling: CreateLinkFile: " + go.Message);
+                    cc.ActionResult = ActionResults.Error;
+                    cc.Notes = go.Message;
+                }
+            }
+            Action same = FindSameAction(cc);
+            if (same != null)
+            {
+                UC_ActionsInstance.ActionList.Remove(same);
+                // Unlike the other action builders, a replaced link-creation entry goes to the end
+                // of the list rather than to the front.
+                UC_ActionsInstance.ActionList.Add(cc);
+
+            }
+            else {
+                UC_ActionsInstance.ActionList.Add(cc);
+            }
+        }
+
+        /// <summary>
+        /// Updates the shortcut in place. The same null rules as CreateLinkFile apply, so a
+        /// property cannot be cleared by setting it to null.
+        /// </summary>
+        private void UpdateLinkFile(bool DontPerform, PsfShortcut sc)
+        {
+            Action cc = new Action()
+            {
+                ActionType = ActionTypes.FileModified,
+                SourceFile = sc.FullName,
+                DestinationFile = sc.FullName
+            };
+            if (!DontPerform)
+            {
+                try
+                {
+                    WshShell wsh = new WshShell();
+                    IWshRuntimeLibrary.IWshShortcut sh = (IWshRuntimeLibrary.IWshShortcut) wsh.CreateShortcut(sc.FullName);
+                    if (sh != null)
+                    {
+                        if (sc.Arguments != null)
+                            sh.Arguments = sc.Arguments;
+                        if (sc.Description != null)
+                            sh.Description = sc.Description;
+                        if (sc.Hotkey != null)
+                            sh.Hotkey = sc.Hotkey;
+                        if (sc.IconLocation != null)
+                            sh.IconLocation = sc.IconLocation;
+                        if (sc.TargetPath != null)
+                            sh.TargetPath = sc.TargetPath;
+                        sh.WindowStyle = sc.WindowStyle;
+                        if (sc.WorkingDirectory != null)
+                            sh.WorkingDirectory = sc.WorkingDirectory;
+                        sh.Save();
+                        cc.ActionResult = ActionResults.OK;
+                    }
+                    else
+                    {
+                        cc.ActionResult = ActionResults.Error;
+                        cc.Notes = "Unable to create link.";
+                    }
+                }
+                catch (Exception go)
+                {
+                    Debug.WriteLine("PsfTooling: UpdateLinkFile: " + go.Message);
+                    cc.ActionResult = ActionResults.Error;
+                    cc.Notes = go.Message;
+                }
+            }
+            Action same = FindSameAction(cc);
+            if (same != null)
+            {
+                UC_ActionsInstance.ActionList.Remove(same);
+                UC_ActionsInstance.ActionList.Insert(0, cc);
+
+            }
+            else {
+                UC_ActionsInstance.ActionList.Add(cc);
+            }
+
+        }
+
+        /// <summary>
+        /// Deletes the shortcut file. A file that is already missing still counts as OK, so running
+        /// this twice is harmless.
+        /// </summary>
+        private void RemoveLinkFile(bool DontPerform, PsfShortcut sc)
+        {
+            Action cc = new Action()
+            {
+                ActionType = ActionTypes.FileRemoved,
+                SourceFile = sc.FullName,
+                DestinationFile = "Not Applicable"
+            };
+           if (!DontPerform)
+            {
+                try
+                {
+                    FileInfo sf = new FileInfo(sc.FullName);
+                    if (sf.Exists)
+                        sf.Delete();
+                    cc.ActionResult = ActionResults.OK;
+                }
+                catch (Exception go)
+                {
+                    Debug.WriteLine("PsfTooling: RemoveLinkFile: " + go.Message);
+                    cc.ActionResult = ActionResults.Error;
+                    cc.Notes = go.Message;
+                }
+            }
+            Action same = FindSameAction(cc);
+            if (same != null)
+            {
+                UC_ActionsInstance.ActionList.Remove(same);
+                UC_ActionsInstance.ActionList.Insert(0, cc);
+
+            }
+            else
+            {
+                UC_ActionsInstance.ActionList.Add(cc);
+            }
+        }
+        
+        /// <summary>
+        /// Rewrites the default command value for each shell verb, first under the extension key
+        /// and then under each OpenWith ProgID. The key must already exist, because OpenSubKey
+        /// never creates it and a missing key is recorded as an error.
+        /// </summary>
+        private void UpdateFTA(bool DontPerform, Psf_FTA fta)        
+        {
+            if (fta != null)
+            {
+                System.Diagnostics.Debug.WriteLine("UpdateFTA:"+fta.DottedExt);
+                if (fta.Shell != null && fta.Shell.Verbs != null)
+                {
+                    foreach (PsfShellVerb ver in fta.Shell.Verbs)
+                    {
+                        // A failure on one verb is reported, and the loop goes on with the
+                        // remaining verbs.
+                        try
+                        {
+                            Action cc = new Action()
+                            {
+                                ActionType = ActionTypes.FtaModified,
+
+                            };
+                            // The source and destination text shown in the action list are
+                            // prefixed with the verb key, so verbs with the same command stay
+                            // distinct when they are matched.
+                            string pre = ver.Key + " ";
+                            cc.SourceFile = pre + ver.CommandWithQuotesIfNeeded;
+                            cc.DestinationFile = pre + ver.ReplacementCommandWithQuotesIfNeeded;
+                            if (!DontPerform)
+                            {
+                                RegistryKey regkey;
+                                // The 64-bit view is forced so that, from a 32-bit process,
+                                // Software\Classes is not redirected to WOW6432Node.
+                                if (fta.IsHKLM)
+                                    regkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                                else
+                                    regkey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                                try
+                                {
+                                    // root
+                                    RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\"  + fta.DottedExt +@"\Shell\" + ver.Name + @"\command", true);
+                                    if (subkey != null)
+                                    {
+                                        try
+                                        {
+
+                                            string StubExename = ver.ReplacementCommandWithQuotesIfNeeded;
+                                            // The arguments are appended after the quoted
+                                            // replacement command, separated by one space; with
+                                            // empty arguments the stored value is only the
+                                            // command.
+                                            if (ver.Arguments!=null && ver.Arguments.Length > 0)
+                                                StubExename = StubExename + " " + ver.Arguments;
+                                            subkey.SetValue("", StubExename);
+                                            cc.ActionResult = ActionResults.OK;
+                                        }
+                                        catch (Exception gi)
+                                        {
+                                            Debug.WriteLine("PsfTooling: UpdateFTA:Registry error: " + gi.Message);
+                                            cc.ActionResult = ActionResults.Error;
+                                            cc.Notes = "Registry error: "+ @"Software\Classes\" + fta.DottedExt + @"\Shell\" + ver.Name + @"\command" + "\n" + gi.Message;
+                                            MessageBox.Show(cc.Notes, "PsfTooling UpdateFTA", MessageBoxButton.OK, MessageBoxImage.Error);
+                                        }
+                                    }
+                                    else
+                                    {
+                                        Debug.WriteLine("PsfTooling: UpdateFTA Key not found");
+                                        cc.ActionResult = ActionResults.Error;
+                                        cc.Notes = "Key not found: " + @"Software\Classes\" + fta.DottedExt + @"\Shell\" + ver.Name + @"\command";
+                                        
+                                        MessageBox.Show(cc.Notes, "PsfTooling UpdateFTA", MessageBoxButton.OK, MessageBoxImage.Error);
+                                    }
+                                }
+                                catch (Exception gy)
+                                {
+                                    Debug.WriteLine("PsfTooling: UpdateFTA key error: " + gy.Message);
+                                    cc.ActionResult = ActionResults.Error;
+                                    cc.Notes = "Registry Key error: " +@"Software\Classes\" + fta.DottedExt + @"\Shell\" + ver.Name + @"\command" + "\n" + gy.Message;
+                                    MessageBox.Show(cc.Notes, "PsfTooling UpdateFTA", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                                }
+
+                            }
+
+                            Action same = FindSameAction(cc);
+                            if (same != null)
+                            {
+                                UC_ActionsInstance.ActionList.Remove(same);
+                                UC_ActionsInstance.ActionList.Insert(0, cc);
+
+                            }
+                            else
+                            {
+                                UC_ActionsInstance.ActionList.Add(cc);
+                            }
+                            
+                        }
+                        catch (Exception go)
+                        {
+                            MessageBox.Show(go.Message, "PsfTooling UpdateFTA", MessageBoxButton.OK, MessageBoxImage.Error);
+                            
+                        }
+                    }
+                }
+                if (fta.OpenWithProgId != null && fta.OpenWithProgId.Count >0)
+                {
+                    foreach (PsfProgID pref in fta.OpenWithProgId)
+                    {
+                        if (pref.Shell != null)
+                        {
+                            // pref.Shell.Verbs is not null-checked here, unlike fta.Shell.Verbs
+                            // above. This loop has no per-verb catch, so an exception thrown
+                            // outside the perform block ends the whole method.
+                            foreach (PsfShellVerb ver in pref.Shell.Verbs)
+                            {
+                                Action cc = new Action()
+                                {
+                                    ActionType = ActionTypes.FtaModified,
+                                  
+                                };
+                                string pre = ver.Key + " ";
+                                cc.SourceFile = pre+  ver.CommandWithQuotesIfNeeded;
+                                cc.DestinationFile = pre + ver.ReplacementCommandWithQuotesIfNeeded;
+                                if (!DontPerform)
+                                {
+                                    try
+                                    {
+                                        RegistryKey regkey;
+                                        if (fta.IsHKLM)
+                                            regkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                                        else
+                                            regkey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                                        try
+                                        {
+                                            // affects root configurations
+                                            RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command", true);
+                                            if (subkey != null)
+                                            {
+                                                try
+                                                {
+                                                    string StubExename =  ver.ReplacementCommandWithQuotesIfNeeded;
+                                                    if (ver.Arguments != null && ver.Arguments.Length > 0)
+                                                        StubExename = StubExename + " " + ver.Arguments;
+                                                    subkey.SetValue("", StubExename);
+                                                    cc.ActionResult = ActionResults.OK;
+                                                    
+                                                }
+                                                catch (Exception gi) {
+                                                    Debug.WriteLine("PsfTooling: UpdateFTA Error: " + gi.Message);
+                                                    cc.ActionResult = ActionResults.Error;
+                                                    cc.Notes = "ProdId err: "+@"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command" + "\n" + gi.Message;
+                                                    MessageBox.Show(cc.Notes, "UpdateFTA Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                                                }
+                                            }
+                                            else
+                                            {
+                                                Debug.WriteLine("PsfTooling: UpdateFTA Error");
+                                                cc.ActionResult = ActionResults.Error;
+                                                cc.Notes = "ProdId wrn "+@"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command" + "\nKey not present";
+                                                MessageBox.Show(cc.Notes, "UpdateFTA Error", MessageBoxButton.OK, MessageBoxImage.Warning);
+                                            }
+                                        }
+                                        catch (Exception gi) {
+                                            Debug.WriteLine("PsfTooling: UpdateFTA Error: " + gi.Message);
+                                            cc.ActionResult = ActionResults.Error;
+                                            cc.Notes = "ProdId " + @"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command" + "\n" + gi.Message;
+                                            MessageBox.Show(cc.Notes, "UpdateFTA Error", MessageBoxButton.OK, MessageBoxImage.Error);
+
+                                        }
+
+                                    }
+                                    catch (Exception gi) {
+                                        cc.ActionResult = ActionResults.Error;
+                                        cc.Notes = "Root " + @"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command" + "\n" + gi.Message;
+                                        MessageBox.Show(cc.Notes, "UpdateFTA Error", MessageBoxButton.OK, MessageBoxImage.Error);
+                                     }
+
+                                }
+                                Action same = FindSameAction(cc);
+                                if (same != null)
+                                {
+                                    UC_ActionsInstance.ActionList.Remove(same);
+                                    UC_ActionsInstance.ActionList.Insert(0, cc);
+
+                                }
+                                else
+                                {
+                                    UC_ActionsInstance.ActionList.Add(cc);
+                                }
+
+                            }
+
+                            
+                        }
+                    }
+
+                }
+
+            }
+
+        }
+ 
+	}
+}
