@@ -2741,30 +2741,30 @@ namespace PsfJson
                                         {
                                             writer.WritePropertyName("traceLevels");
                                             writer.WriteStartObject();
-                                            // A level equal to None is omitted, so an object where
-                                            // every level is None is written as an empty
+                                            // A level equal to NOTSPECIFIED is omitted, so an object where
+                                            // every level is NOTSPECIFIED is written as an empty
                                             // traceLevels object.
-                                            if (fixup.config.trace.tracelevels.Sdefault != JConfig_TraceValues.None)
+                                            if (fixup.config.trace.tracelevels.Sdefault != JConfig_TraceValues.NOTSPECIFIED)
                                             {
                                                 writer.WritePropertyName("default");
                                                 writer.WriteValue(fixup.config.trace.tracelevels.Sdefault.ToString());
                                             }
-                                            if (fixup.config.trace.tracelevels.dynamicLinkLibrary != JConfig_TraceValues.None)
+                                            if (fixup.config.trace.tracelevels.dynamicLinkLibrary != JConfig_TraceValues.NOTSPECIFIED)
                                             {
                                                 writer.WritePropertyName("dynamicLinkLibrary");
                                                 writer.WriteValue(fixup.config.trace.tracelevels.dynamicLinkLibrary.ToString());
                                             }
-                                            if (fixup.config.trace.tracelevels.filesystem != JConfig_TraceValues.None)
+                                            if (fixup.config.trace.tracelevels.filesystem != JConfig_TraceValues.NOTSPECIFIED)
                                             {
                                                 writer.WritePropertyName("filesystem");
                                                 writer.WriteValue(fixup.config.trace.tracelevels.filesystem.ToString());
                                             }
-                                            if (fixup.config.trace.tracelevels.processAndThread != JConfig_TraceValues.None)
+                                            if (fixup.config.trace.tracelevels.processAndThread != JConfig_TraceValues.NOTSPECIFIED)
                                             {
                                                 writer.WritePropertyName("processAndThread");
                                                 writer.WriteValue(fixup.config.trace.tracelevels.processAndThread.ToString());
                                             }
-                                            if (fixup.config.trace.tracelevels.registry != JConfig_TraceValues.None)
+                                            if (fixup.config.trace.tracelevels.registry != JConfig_TraceValues.NOTSPECIFIED)
                                             {
                                                 writer.WritePropertyName("registry");
                                                 writer.WriteValue(fixup.config.trace.tracelevels.registry.ToString());
