@@ -11,7 +11,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Vestris.ResourceLib;
 
 namespace PsfTooling
 {

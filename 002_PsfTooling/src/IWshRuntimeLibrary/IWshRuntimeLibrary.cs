@@ -188,6 +188,30 @@ namespace IWshRuntimeLibrary
             set;
         }
     }
+    /// <summary>
+    /// The Windows Script Host shell object. Only CreateShortcut is declared, so the interface is
+    /// reached through IDispatch by DispId rather than through its vtable; the coclass attribute
+    /// lets "new WshShell()" create the shell object by its CLSID.
+    /// </summary>
+    [Guid("41904400-BE18-11D3-A28B-00104BD35090")]
+    [ComImport]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [CoClass(typeof(WshShellClass))]
+    public interface WshShell
+    {
+        /// <summary>
+        /// Loads the .lnk or .url file at the path if there is one; the result is an
+        /// IWshShortcut or an IWshURLShortcut by the file's extension.
+        /// </summary>
+        [DispId(1002)]
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        object CreateShortcut([In, MarshalAs(UnmanagedType.BStr)] string PathLink);
+    }
+    [Guid("72C24DD5-D70A-438B-8A42-98424B88AFB8")]
+    [ComImport]
+    public class WshShellClass
+    {
+    }
 
 
 }

@@ -1,4 +1,3 @@
-using PsfJsonLib.ActionComponents;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -14,7 +13,7 @@ namespace PsfTooling.UserControlComponents
     {
 
         /// <summary>
-        /// Holds Action items from PsfJsonLib.ActionComponents, not System.Action.
+        /// Holds PsfTooling.Action items, not System.Action.
         /// </summary>
         public List<Action> ActionList = new List<Action>();
 

@@ -23,11 +23,11 @@ namespace PsfTooling.UserControlComponents
                 _type = value;
                 if (_type == JConfig_FixupConfig_RegLegacyFixups_Types.FakeDelete)
                 {
-                    // Choosing FakeDelete forces access to NOT_APPLICABLE, but switching back to
+                    // Choosing FakeDelete forces access to NotAllowed, but switching back to
                     // ModifyKeyAccess leaves it there until the user picks an access again.
                     // RegLegacyItem has no change notification, so an Access combo box already on
                     // screen does not show this until the view is refreshed.
-                    _access = JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.NOT_APPLICABLE;
+                    _access = JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.NotAllowed;
                 }
             }
         }              
@@ -75,7 +75,7 @@ namespace PsfTooling.UserControlComponents
             {JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.Full2MaxAllowed, "Full2MaxAllowed"},
             {JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.RW2R, "RW2R"},
             {JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.RW2MaxAllowed, "RW2MaxAllowed"},
-            {JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.NOT_APPLICABLE, "Not applicable"},
+            {JConfig_FixupConfig_RegLegacyFixups_Remediation_Accesses.NotAllowed, "Not applicable"},
         };
         public RegLegacyItem()
         {

@@ -1,4 +1,3 @@
-using AppxPackaging.Exceptions;
 using PsfTooling.UserControlComponents;
 using System.Windows;
 
