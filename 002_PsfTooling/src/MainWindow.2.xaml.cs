@@ -92,12 +92,12 @@ namespace PsfTooling
                                     // the emitted JSON always carries a traceMethod and a
                                     // waitForDebugger value.
                                     if (Exe.PsfConfigs.TraceUsesEtw==true)
-                                        config_process_2_fixup_1.config.trace.traceMethod = PsfJson.JConfig_TraceMethodValues.ETW;
+                                        config_process_2_fixup_1.config.trace.traceMethod = PsfJson.JConfig_TraceMethodValues.eventlog;
                                     else
-                                        config_process_2_fixup_1.config.trace.traceMethod = PsfJson.JConfig_TraceMethodValues.OutputDebugString;
-                                    // The default trace level is always All. No narrower level is
+                                        config_process_2_fixup_1.config.trace.traceMethod = PsfJson.JConfig_TraceMethodValues.outputDebugString;
+                                    // The default trace level is always "always". No narrower level is
                                     // exposed here.
-                                    config_process_2_fixup_1.config.trace.tracelevels = new PsfJson.JConfig_TraceLevel() { Sdefault = PsfJson.JConfig_TraceValues.All };
+                                    config_process_2_fixup_1.config.trace.tracelevels = new PsfJson.JConfig_TraceLevel() { Sdefault = PsfJson.JConfig_TraceValues.always };
                                     if (Exe.PsfConfigs.TraceWaitForDebugger==true)
                                         config_process_2_fixup_1.config.trace.waitForDebugger = true;
                                     else

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using PsfJson;
-using PsfTooling.PackageInfo;
 using PsfTooling.PeInfo;
 using System.Diagnostics;
 using System.Windows.Forms;
@@ -378,14 +377,14 @@ namespace PsfTooling
                                         Debug.WriteLine("PsfTooling Trace will now be remembered as " + jcf.dll);
                                     }
                                     if (item.PsfConfigs.TraceUsesEtw == true)
-                                        jcf.config.trace.traceMethod = JConfig_TraceMethodValues.ETW;
+                                        jcf.config.trace.traceMethod = JConfig_TraceMethodValues.eventlog;
                                     else
-                                        jcf.config.trace.traceMethod = JConfig_TraceMethodValues.OutputDebugString;
-                                    // Only the default trace level is set, to dynamic plus
-                                    // streams.
+                                        jcf.config.trace.traceMethod = JConfig_TraceMethodValues.outputDebugString;
+                                    // Only the default trace level is set, to always, since no
+                                    // closer level exists.
                                     jcf.config.trace.tracelevels = new JConfig_TraceLevel()
                                     {
-                                        Sdefault = JConfig_TraceValues.DynamicPlusStreams,
+                                        Sdefault = JConfig_TraceValues.always,
                                     };
                                     if (item.PsfConfigs.TraceWaitForDebugger == true)
                                         jcf.config.trace.waitForDebugger = true;

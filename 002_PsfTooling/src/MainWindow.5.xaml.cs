@@ -19,7 +19,6 @@ using MessageBoxButton = System.Windows.MessageBoxButton;
 using MessageBoxImage = System.Windows.MessageBoxImage;
 using MessageBoxResult = System.Windows.MessageBoxResult;
 using static System.Windows.Forms.LinkLabel;
-using static PsfTooling.CustomEnum;
 using static PsfTooling.IO;
 using System.Windows.Media.Effects;
 using System.Windows.Documents;
@@ -411,8 +410,8 @@ namespace PsfTooling
                                                     Debug.WriteLine("PsfTooling TRACE will now be remembered as " + fixup.dll);
                                                 }
 
-                                                if (scs.PsfConfigs.TraceUsesEtw == true) fixup.config.trace.traceMethod = JConfig_TraceMethodValues.etw; else fixup.config.trace.traceMethod = JConfig_TraceMethodValues.printf;
-                                                fixup.config.trace.tracelevels = new JConfig_TraceLevel { Sdefault = JConfig_TraceValues.fileandline };
+                                                if (scs.PsfConfigs.TraceUsesEtw == true) fixup.config.trace.traceMethod = JConfig_TraceMethodValues.eventlog; else fixup.config.trace.traceMethod = JConfig_TraceMethodValues.printf;
+                                                fixup.config.trace.tracelevels = new JConfig_TraceLevel { Sdefault = JConfig_TraceValues.always };
 
 
                                                 if (scs.PsfConfigs.TraceWaitForDebugger == true) fixup.config.trace.waitForDebugger = true; else fixup.config.trace.waitForDebugger = false;

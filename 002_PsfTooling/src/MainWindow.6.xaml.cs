@@ -1,7 +1,6 @@
 using PsfJson;
 using PsfTooling.PeInfo;
 using PsfTooling.UserControlComponents;
-using PsfTooling.UserControlComponents.ReActionConfig;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -95,6 +94,70 @@ namespace PsfTooling
                 MessageBox.Show("It is recommended that you run 'Pre-scan' from the menu once, prior to creating your packaging VM snapshot/checkpoint. This pre-scan helps with the detection of newly created registry items under existing keys. Registry items, unlike Registry Keys and file system folders and files, do not have timestamps.","PsfTooling",MessageBoxButton.OK,MessageBoxImage.Asterisk);
             Debug.WriteLine("PsfTooling: Initializatin complete.");
 
+        }
+
+        /// <summary>
+        /// Fills PVAD_PotentialItems with the folders the installation created within the search
+        /// minutes: new folders at the root of the system drive, which are outside the VFS known
+        /// folders and so candidates for the package folder (PVAD), and new folders directly under
+        /// the program and data folders, where a VFS-style install puts its files. The first
+        /// drive-root candidate becomes the PVAD.
+        /// </summary>
+        private void GuessPVAD()
+        {
+            PVAD_PotentialItems.Clear();
+            TimeSpan ts = new TimeSpan(PsfToolingConfiguration.SearchMinutes * TimeSpan.TicksPerMinute);
+            string pvad = "";
+            foreach (string folder in NewFolders(Path.GetPathRoot(GetFolderPath(SpecialFolder.Windows)), ts))
+            {
+                PVAD_PotentialItems.Add(new PVAD_PotentialItem(folder));
+                if (pvad.Length == 0) pvad = folder;
+            }
+            List<string> knownFolders = new List<string> {
+                GetFolderPath(SpecialFolder.ProgramFilesX86), GetEnvironmentVariable("ProgramW6432"),
+                GetFolderPath(SpecialFolder.CommonProgramFilesX86), GetEnvironmentVariable("CommonProgramW6432"),
+                GetFolderPath(SpecialFolder.CommonApplicationData), GetFolderPath(SpecialFolder.LocalApplicationData),
+                GetFolderPath(SpecialFolder.ApplicationData) };
+            foreach (string known in knownFolders.Distinct())
+            {
+                foreach (string folder in NewFolders(known, ts))
+                    PVAD_PotentialItems.Add(new PVAD_PotentialItem(folder));
+            }
+            PVAD.Text = pvad;
+            UsePVADStyle.IsChecked = pvad.Length > 0;
+            Debug.WriteLine("PsfTooling: PVAD=" + pvad + " from " + PVAD_PotentialItems.Count.ToString() + " new folders.");
+        }
+
+        /// <summary>
+        /// The visible subfolders of parent created within ts; none when parent is missing.
+        /// </summary>
+        private List<string> NewFolders(string parent, TimeSpan ts)
+        {
+            List<string> found = new List<string>();
+            try
+            {
+                if (parent == null || !Directory.Exists(parent)) return found;
+                foreach (string folder in Directory.GetDirectories(parent))
+                {
+                    DirectoryInfo di = new DirectoryInfo(folder);
+                    if ((di.Attributes & (FileAttributes.Hidden | FileAttributes.System)) == 0 && (DateTime.Now - di.CreationTime) < ts)
+                        found.Add(folder);
+                }
+            }
+            catch (Exception ex)
+            {
+                Debug.WriteLine("PsfTooling: NewFolders " + parent + ": " + ex.Message);
+            }
+            return found;
+        }
+
+        /// <summary>
+        /// True when the 64-bit PsfMonitor is wanted: for x64, and for AnyCPU unless it prefers
+        /// 32-bit.
+        /// </summary>
+        private bool Need64Bit(BitWin bitwin)
+        {
+            return bitwin.exebittype == ExeBitType.x64 || (bitwin.exebittype == ExeBitType.AnyCPU && !bitwin.prefer32bit);
         }
 
         public void ViewJsonButton(object sender, EventArgs e)

@@ -281,15 +281,15 @@ namespace PsfTooling
 
                                     if (item.PsfConfigs.TraceUsesEtw == true)
                                     {
-                                        theTraceFixup.config.trace.traceMethod = JConfig_TraceMethodValues.debugString_Etw;
+                                        theTraceFixup.config.trace.traceMethod = JConfig_TraceMethodValues.eventlog;
                                     }
                                     else
                                     {
-                                        theTraceFixup.config.trace.traceMethod = JConfig_TraceMethodValues.debugString_Real;
+                                        theTraceFixup.config.trace.traceMethod = JConfig_TraceMethodValues.outputDebugString;
                                     }
                                     theTraceFixup.config.trace.tracelevels = new JConfig_TraceLevel();
                                     // By default, only failures are traced.
-                                    theTraceFixup.config.trace.tracelevels.Sdefault = JConfig_TraceValues.failures;
+                                    theTraceFixup.config.trace.tracelevels.Sdefault = JConfig_TraceValues.allFailures;
 
                                     if (item.PsfConfigs.TraceWaitForDebugger == true) theTraceFixup.config.trace.waitForDebugger = true; else theTraceFixup.config.trace.waitForDebugger = false;
 

@@ -295,6 +295,48 @@ namespace PsfTooling
             HideOverlays();
             UC_OptionsOverlay.Visibility = Visibility.Visible;
         }
+        /// <summary>
+        /// Builds the actions list from what the program holds: config.json into the package
+        /// folder, the processed shortcuts' added, modified and removed links, and the processed
+        /// file-type associations. With DontPerform true nothing is written (preview).
+        /// </summary>
+        public void ImplementFixes(bool DontPerform)
+        {
+            string PackageRoot = PVAD.Text;
+            if (PackageRoot == null || PackageRoot.Length == 0) PackageRoot = Environment.GetFolderPath(Environment.SpecialFolder.System);
+            Create_PsfConfigJson(DontPerform, PackageRoot);
+            List<PsfShortcuts> shortcuts = new List<PsfShortcuts>(UC_ShortcutsInstance.PsfShortcutsList);
+            shortcuts.AddRange(UC_EverythingInstance.PsfShortcutsList);
+            foreach (PsfShortcuts scs in shortcuts)
+            {
+                if (!scs.IsProcessedIntoActionList) continue;
+                if (scs.Added != null) CreateLinkFile(DontPerform, scs.Added);
+                if (scs.Modified != null) UpdateLinkFile(DontPerform, scs.Modified);
+                if (scs.Removed != null) RemoveLinkFile(DontPerform, scs.Removed);
+            }
+            List<Psf_FTA> ftas = new List<Psf_FTA>(UC_FTAsInstance.PsfFtasList);
+            ftas.AddRange(UC_EverythingInstance.PsfFtasList);
+            foreach (Psf_FTA fta in ftas)
+            {
+                if (fta.IsProcessedIntoActionList) UpdateFTA(DontPerform, fta);
+            }
+            // ActionList is a plain List, so the view is told to read it again.
+            UC_ActionsInstance.ActionsView.Items.Refresh();
+        }
+
+        /// <summary>
+        /// The entry of the actions list with the same type, source and destination, else null.
+        /// </summary>
+        private Action FindSameAction(Action cc)
+        {
+            foreach (Action a in UC_ActionsInstance.ActionList)
+            {
+                if (a.ActionType == cc.ActionType && a.SourceFile == cc.SourceFile && a.DestinationFile == cc.DestinationFile)
+                    return a;
+            }
+            return null;
+        }
+
         private void MenuItem_Exit(object sender, RoutedEventArgs e)
         {
             // Exit does nothing while changes are in progress, and no prompt is shown.
