@@ -46,6 +46,11 @@ namespace PsfTooling
 
                                 //  operation for main process
                                 PsfJson.JConfig_Process config_process_2 = new PsfJson.JConfig_Process() { executable = ".*" };
+                                // fixups stays null when no fixup is requested, so the process
+                                // entry is serialized without a fixups list.
+                                if (Exe.PsfConfigs.InjectTrace == true || Exe.PsfConfigs.InjectFileRedirection == true || Exe.PsfConfigs.InjectRegLegacy == true
+                                    || Exe.PsfConfigs.InjectDynamicLibrary == true || Exe.PsfConfigs.InjectEnvVar == true || Exe.PsfConfigs.InjectWaitForDebugger == true)
+                                    config_process_2.fixups = new List<PsfJson.JConfigFixup>();
 
                                 if (Exe.PsfConfigs.InjectTrace==true)
                                 {
@@ -446,6 +451,29 @@ namespace PsfTooling
             } // end if config
         } // END ApplyExecutables
 
+        private void Button_Click_ApplyExecutables(object sender, RoutedEventArgs e)
+        {
+            Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
+            (sender as Button).IsEnabled = false;
+            Debug.WriteLine("PsfTooling: Start ApplyExecutables");
+            ApplyExecutables(UC_ExecutablesInstance.PsfExesList);
+            UC_ExecutablesInstance.ViewRefresh();
+            ImplementFixes(true);
+            try
+            {
+                UC_JsonConfigInstance.jcfile.Text = config.GetUpdatedFormat;
+            }
+            catch (Exception ae)
+            {
+                System.Windows.MessageBox.Show(ae.Message, "Error in Json formation", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
+            }
+            HideOverlays();
+            UC_ActionOverlay.Visibility = System.Windows.Visibility.Visible;
+            Debug.WriteLine("PsfTooling: End ApplyExecutables");
+            (sender as Button).IsEnabled = true;
+            Mouse.OverrideCursor = null;
+        }
+
 
 
         private void Button_Click_ApplyFTAs(object sender, RoutedEventArgs e)
@@ -610,6 +638,26 @@ namespace PsfTooling
         {
             Debug.WriteLine("PsfTooling: Start ApplyFTAs URLs");
 
+            if (config != null)
+            {
+                int UrlIndex = 1;
+                foreach (Psf_RegisteredApplicationURL tUrl in Psf_RegisteredApplicationURLsList)
+                {
+                    if (!tUrl.IsProcessedIntoActionList)
+                    {
+                        // The URL handler's verbs are those of the ProgID it points at.
+                        if (tUrl.PsfProgID != null && tUrl.PsfProgID.Shell != null)
+                        {
+                            foreach (PsfShellVerb tm in tUrl.PsfProgID.Shell.Verbs)
+                            {
+                                ApplyConfigProgID(null, tUrl.PsfProgID, tm, "Url", UrlIndex, EnvVarlist);
+                                UrlIndex++;
+                            }
+                        }
+                        tUrl.IsProcessedIntoActionList = true;
+                    }
+                }
+            }
             Debug.WriteLine("PsfTooling: End ApplyFTAs URLs");
         }
 

@@ -106,8 +106,6 @@ namespace PsfTooling
             {
                 _Menu_Header_File.Visibility = Visibility.Hidden;
                 _Menu_Header_Wizards.Header = "Wizard";
-                // In advanced mode the wizards header is never set back to Visible here, so it
-                // stays hidden once simple mode has hidden it.
                 _Menu_Header_Wizards.Visibility = Visibility.Hidden;
                 _Menu_Fix_Shortcuts.Visibility = Visibility.Hidden;
                 _Menu_Fix_Shortcuts.IsEnabled = false;
@@ -122,6 +120,7 @@ namespace PsfTooling
             {
                 _Menu_Header_File.Visibility = Visibility.Visible;
                 _Menu_Header_Wizards.Header = "Wizards";
+                _Menu_Header_Wizards.Visibility = Visibility.Visible;
                 _Menu_Fix_Shortcuts.Visibility = Visibility.Visible;
                 _Menu_Fix_Shortcuts.IsEnabled = true;
                 _Menu_Fix_Executables.Visibility = Visibility.Visible;
@@ -294,6 +293,25 @@ namespace PsfTooling
             UC_OptionsInstance.UseAdvancedMode.IsChecked = PsfToolingConfiguration.UseAdvancedMode;
             HideOverlays();
             UC_OptionsOverlay.Visibility = Visibility.Visible;
+        }
+        private void Button_Click_SaveOptions(object sender, RoutedEventArgs e)
+        {
+            int minutes;
+            if (int.TryParse(UC_OptionsInstance.TimeSpan.Text, out minutes))
+                PsfToolingConfiguration.SearchMinutes = minutes;
+            PsfToolingConfiguration.DefRedirBase = UC_OptionsInstance.DefRedirBase.Text;
+            PsfToolingConfiguration.UseAdvancedMode = UC_OptionsInstance.UseAdvancedMode.IsChecked == true;
+            try
+            {
+                PsfToolingConfiguration.SaveOptions();
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "PsfTooling: Options not saved", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            AdjustMenusAndButtons();
+            HideOverlays();
+            UC_ActionOverlay.Visibility = Visibility.Visible;
         }
         /// <summary>
         /// Builds the actions list from what the program holds: config.json into the package

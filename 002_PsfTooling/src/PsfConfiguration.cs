@@ -41,6 +41,22 @@ namespace PsfTooling
             }
             catch { }
         }
+
+        /// <summary>
+        /// Keeps the options where ReadOptions reads them, creating the folder if needed.
+        /// </summary>
+        public void SaveOptions()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(OptionsFile));
+            using (XmlWriter writer = XmlWriter.Create(OptionsFile, new XmlWriterSettings() { Indent = true }))
+            {
+                writer.WriteStartElement("Options");
+                writer.WriteAttributeString("SearchMinutes", SearchMinutes.ToString());
+                writer.WriteAttributeString("DefRedirBase", DefRedirBase);
+                writer.WriteAttributeString("UseAdvancedMode", UseAdvancedMode.ToString());
+                writer.WriteEndElement();
+            }
+        }
     }
 
     /// <summary>
