@@ -123,7 +123,7 @@ namespace PsfJson
             resultString = resultString.Replace("8", "Eight");
             resultString = resultString.Replace("9", "Nine");
 
-            return resultString;
+            return resultString.ToUpper();
         }
         private void AddFrame()
         {
@@ -540,7 +540,7 @@ namespace PsfJson
                         {
                             switch (reader.Value as string)
                             {
-                                case "wait":
+                                case "waitForScriptToFinish":
                                     {
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.Boolean)
@@ -1007,12 +1007,14 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            // These trace flags are only taken from string values.
-                                            // A JSON boolean has no string Value, so it becomes
-                                            // null, and Convert.ToBoolean(null string) gives
-                                            // false. A string other than "true" or "false" throws
-                                            // and fails the read.
-                                            trace.waitForDebugger = Convert.ToBoolean((reader.Value as string));
+                                            // waitForDebugger takes a JSON boolean (as the writer
+                                            // writes it) or a string. The flags below are only
+                                            // taken from string values: a JSON boolean has no
+                                            // string Value, so it becomes null, and
+                                            // Convert.ToBoolean(null string) gives false. A string
+                                            // other than "true" or "false" throws and fails the
+                                            // read.
+                                            trace.waitForDebugger = Convert.ToBoolean(reader.Value);
                                         }
                                         break;
                                     }
@@ -1812,6 +1814,7 @@ namespace PsfJson
         private JConfig_FixupConfig_DynamicLibraries ReadConfigDynamicLibrary(JsonTextReader reader)
         {
             JConfig_FixupConfig_DynamicLibraries dynlib = new JConfig_FixupConfig_DynamicLibraries();
+            while (reader.Read())
             switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
@@ -1940,6 +1943,7 @@ namespace PsfJson
                                     {
                                         try
                                         {
+                                            reader.Read();
                                             architecture = (reader.Value as string);
                                         }
                                         catch { }
@@ -1982,6 +1986,7 @@ namespace PsfJson
         private JConfig_FixupConfig_RegLegacyFixups ReadConfigRegLegacy(JsonTextReader reader)
         {
             JConfig_FixupConfig_RegLegacyFixups reglegacy = new JConfig_FixupConfig_RegLegacyFixups();
+            while (reader.Read())
             switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
@@ -1991,9 +1996,10 @@ namespace PsfJson
                             case "remediation":
                                 {
                                     JConfig_FixupConfig_RegLegacyFixups_Remediation legacyfixup = ReadRegRemediations(reader);
-                                    if (legacyfixup != null)
+                                    while (legacyfixup != null)
                                     {
                                         reglegacy.remediations.Add(legacyfixup);
+                                        legacyfixup = ReadRegRemediations(reader);
                                     }
                                     break;
                                 }
@@ -2045,20 +2051,21 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            // The type is matched ignoring case. Any other type
-                                            // leaves the result null, and the caller at 1892 then
-                                            // adds nothing.
+                                            // The type is matched ignoring case. Each known type
+                                            // returns its remediation, one per call; any other
+                                            // type is skipped, and the end of the array returns
+                                            // null, which ends the caller's loop.
                                             switch ((reader.Value as string).ToLower())
                                             {
                                                 case "modifykeyaccess":
                                                     {
                                                         legacyfixup = ReadRegLegacyRemediation(reader, JConfig_FixupConfig_RegLegacyFixups_Types.ModifyKeyAccess);
-                                                        break;
+                                                        return legacyfixup;
                                                     }
                                                 case "fakedelete":
                                                     {
                                                         legacyfixup = ReadRegLegacyRemediation(reader, JConfig_FixupConfig_RegLegacyFixups_Types.FakeDelete);
-                                                        break;
+                                                        return legacyfixup;
                                                     }
                                                 default:
                                                     {
@@ -2099,7 +2106,8 @@ namespace PsfJson
         }
         private JConfig_FixupConfig_RegLegacyFixups_Remediation ReadRegLegacyRemediation(JsonTextReader reader, JConfig_FixupConfig_RegLegacyFixups_Types type)
         {
-            JConfig_FixupConfig_RegLegacyFixups_Remediation legacyfixup = new JConfig_FixupConfig_RegLegacyFixups_Remediation();
+            JConfig_FixupConfig_RegLegacyFixups_Remediation legacyfixup = new JConfig_FixupConfig_RegLegacyFixups_Remediation() { type = type };
+            while (reader.Read())
             switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
@@ -2231,6 +2239,7 @@ namespace PsfJson
         private JConfig_FixupConfig_EnvVarFixups ReadConfigEnvVar(JsonTextReader reader)
         {
             JConfig_FixupConfig_EnvVarFixups envvar = new JConfig_FixupConfig_EnvVarFixups();
+            while (reader.Read() && reader.TokenType != JsonToken.EndObject)
             switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
@@ -2277,6 +2286,7 @@ namespace PsfJson
         private JConfig_FixupConfig_EnvVarFixups ReadConfigEnvVarsArray(JsonTextReader reader)
         {
             JConfig_FixupConfig_EnvVarFixups envvarfixups = new JConfig_FixupConfig_EnvVarFixups();
+            while (reader.Read())
             switch (reader.TokenType)
             {
                 case JsonToken.StartObject:
@@ -2312,6 +2322,7 @@ namespace PsfJson
         private JConfig_FixupConfig_EnvVarFixups_Remediation ReadConfigEnvVarsArrayItem(JsonTextReader reader)
         {
             JConfig_FixupConfig_EnvVarFixups_Remediation verfixup = new JConfig_FixupConfig_EnvVarFixups_Remediation();
+            while (reader.Read() && reader.TokenType != JsonToken.EndObject)
             switch (reader.TokenType)
             {
                 case JsonToken.PropertyName:
