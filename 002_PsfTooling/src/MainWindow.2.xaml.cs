@@ -399,7 +399,7 @@ namespace PsfTooling
                                     //  WAIT FOR DEBUGGER
                                     //********
                                     PsfJson.JConfigFixup config_process_2_fixup_7 = new PsfJson.JConfigFixup()
-                                    { dll = "WaitForDebuggerFixups.dll",
+                                    { dll = "WaitForDebuggerFixup.dll",
                                       config = new PsfJson.JConfig_FixupConfig()
                                         {
                                             waitfordebugger = new PsfJson.JConfig_FixupConfig_WaitForDebuggerFixup()

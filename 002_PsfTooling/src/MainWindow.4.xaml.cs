@@ -25,6 +25,9 @@ namespace PsfTooling
             Debug.WriteLine("PsfTooling: Start ApplyShortcuts");
             ApplyShortcuts(UC_ShortcutsInstance.PsfShortcutsList);
             UC_ShortcutsInstance.ViewRefresh();
+            // The JSON page holds the text that Execute writes, so it takes the applied shortcuts.
+            if (config != null)
+                UC_JsonConfigInstance.jcfile.Text = config.GetUpdatedFormat;
 
             try
             {

@@ -172,6 +172,7 @@ namespace PsfTooling
         private void Button_Click_CloseActions(object sender, RoutedEventArgs e)
         {
             this.UC_ActionsInstance.ActionList.Clear();
+            this.UC_ActionsInstance.ActionsView.Items.Refresh();
             this.HideOverlays();
             this.UC_ActionOverlay.Visibility = Visibility.Visible;
         }

@@ -184,7 +184,7 @@ namespace PsfTooling
             {
                 // After a save, the config, the editor text and the file name are cleared, so the
                 // next save with nothing loaded dereferences a null config.
-                config.WriteFile(EditedJsonConfigFilename);
+                config.WriteFile(EditedJsonConfigFilename, UC_JsonConfigInstance.jcfile.Text);
                 UC_JsonConfigInstance.jcfile.Text = "";
                 config = null;
                 EditedJsonConfigFilename = null;
@@ -203,7 +203,7 @@ namespace PsfTooling
             if (dlg.ShowDialog() == true)
             {
                 string fn = dlg.FileName;
-                config.WriteFile(fn);
+                config.WriteFile(fn, UC_JsonConfigInstance.jcfile.Text);
                 config = null;
                 UC_JsonConfigInstance.jcfile.Text = "";
                 EditedJsonConfigFilename = null;
@@ -316,7 +316,8 @@ namespace PsfTooling
         /// <summary>
         /// Builds the actions list from what the program holds: config.json into the package
         /// folder, the processed shortcuts' added, modified and removed links, and the processed
-        /// file-type associations. With DontPerform true nothing is written (preview).
+        /// file-type associations, ProgIDs and URL handlers. With DontPerform true nothing is
+        /// written (preview).
         /// </summary>
         public void ImplementFixes(bool DontPerform)
         {
@@ -338,6 +339,19 @@ namespace PsfTooling
             {
                 if (fta.IsProcessedIntoActionList) UpdateFTA(DontPerform, fta);
             }
+            // Processed ProgIDs, and the ProgIDs of processed URL handlers, have their verbs'
+            // commands rewritten the way an FTA's OpenWithProgIds are.
+            List<PsfProgID> progids = new List<PsfProgID>();
+            List<PsfProgID> allprogids = new List<PsfProgID>(UC_FTAsInstance.PsfProgIdsList);
+            allprogids.AddRange(UC_EverythingInstance.PsfProgIdsList);
+            foreach (PsfProgID pid in allprogids)
+                if (pid.IsProcessedIntoActionList) progids.Add(pid);
+            List<Psf_RegisteredApplicationURL> urls = new List<Psf_RegisteredApplicationURL>(UC_FTAsInstance.Psf_RegisteredApplicationURLsList);
+            urls.AddRange(UC_EverythingInstance.Psf_RegisteredApplicationURLsList);
+            foreach (Psf_RegisteredApplicationURL url in urls)
+                if (url.IsProcessedIntoActionList && url.PsfProgID != null) progids.Add(url.PsfProgID);
+            foreach (PsfProgID pid in progids)
+                UpdateFTA(DontPerform, new Psf_FTA(pid.IsHklm, pid.Name) { OpenWithProgId = new List<PsfProgID>() { pid } });
             // ActionList is a plain List, so the view is told to read it again.
             UC_ActionsInstance.ActionsView.Items.Refresh();
         }

@@ -11,6 +11,7 @@ namespace IWshRuntimeLibrary
     [System.Runtime.InteropServices.Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
     [System.Runtime.InteropServices.TypeIdentifier]
     [System.Runtime.InteropServices.ComImport]
+    [System.Runtime.InteropServices.InterfaceType(System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [System.Reflection.DefaultMember("FullName")]
     public interface IWshShortcut
     {

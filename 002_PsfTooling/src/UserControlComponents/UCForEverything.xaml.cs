@@ -172,7 +172,7 @@ namespace PsfTooling.UserControlComponents
                                     {
                                         // A value without a drive is a bare file name and is
                                         // joined to the Fonts folder path.
-                                        stPotentialFonts.Add(Environment.GetFolderPath(Environment.SpecialFolder.Fonts) + stValue);
+                                        stPotentialFonts.Add(Environment.GetFolderPath(Environment.SpecialFolder.Fonts) + "\\" + stValue);
                                     }
                                 }
                             }
@@ -208,7 +208,7 @@ namespace PsfTooling.UserControlComponents
                                     }
                                     else
                                     {
-                                        stPotentialFonts.Add(Environment.GetFolderPath(Environment.SpecialFolder.Fonts) + stValue);
+                                        stPotentialFonts.Add(Environment.GetFolderPath(Environment.SpecialFolder.Fonts) + "\\" + stValue);
                                     }
                                 }
                             }
@@ -2250,7 +2250,8 @@ namespace PsfTooling.UserControlComponents
             // Each value under RegisteredApplications names an application. Its data is a
             // capabilities path relative to the same hive, which is why it is opened from the
             // hive's base key.
-            foreach (var regapp in regapps.GetValueNames())
+            // A missing RegisteredApplications key gives an empty loop instead of an exception.
+            foreach (var regapp in regapps?.GetValueNames() ?? new string[0])
             {
                 Debug.WriteLine("PsfTooling: ProcessRegisteredApplicationsKey4New: Process " + regapp);
 
@@ -2903,7 +2904,7 @@ namespace PsfTooling.UserControlComponents
             // is counted.
             List<string> drCU_AppLocalDataAll = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangesList(Environment.GetEnvironmentVariable("LocalAppData"), true, false));
             List<string> drCU_AppDataAll = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangesList(Environment.GetEnvironmentVariable("AppData"), true, false));
-            List<string> drCU_CommApplicationDataAll = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangesList(Environment.GetEnvironmentVariable("CommonAppData"), true, false));
+            List<string> drCU_CommApplicationDataAll = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangesList(Environment.GetEnvironmentVariable("ProgramData"), true, false));
             List<string> drLM_ProgramFiles = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangedDataList(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), false));
             List<string> drLM_ProgramFilesX86 = ApplyFilterList(mbMSFT_MSIXPackagingToolFilter, Look4ChangedDataList(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86), false));
             // Only the immediate folders of the drive root are walked here. Their .ini, .xml, .cfg

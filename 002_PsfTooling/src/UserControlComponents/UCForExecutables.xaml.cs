@@ -273,6 +273,7 @@ namespace PsfTooling.UserControlComponents
                 {
                     UC_RegLegacyConfigInstance.ConfigItems.Add(r);
                 }
+                UC_RegLegacyConfigInstance.ViewRefresh();
             }
 
             InjectEnvVarFixup.IsChecked = ic.InjectEnvVar;

@@ -112,6 +112,8 @@ namespace PsfTooling.UserControlComponents
             RA_OwURL_View?.Refresh();
             ICollectionView ClassesApps_View = CollectionViewSource.GetDefaultView(Psf_ClassesApplicationList);
             ClassesApps_View?.Refresh();
+            ICollectionView ProgIds_View = CollectionViewSource.GetDefaultView(PsfProgIdsList);
+            ProgIds_View?.Refresh();
         }
 
         private void UpdateCount()
@@ -369,6 +371,7 @@ namespace PsfTooling.UserControlComponents
                 {
                     UC_RegLegacyConfigInstance.ConfigItems.Add(rli);
                 }
+                UC_RegLegacyConfigInstance.ViewRefresh();
             }
             InjectWaitForDebugger.IsChecked = configs.InjectWaitForDebugger;
 

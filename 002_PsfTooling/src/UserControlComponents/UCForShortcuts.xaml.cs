@@ -821,6 +821,7 @@ namespace PsfTooling.UserControlComponents
                                         // ...\App.lnk becomes ...\App_Fixed.lnk.
                                         psf.Added.FullName = psf.Existing.FullName.Substring(0, psf.Existing.FullName.LastIndexOf('.')) + "_Fixed" + psf.Existing.FullName.Substring(psf.Existing.FullName.LastIndexOf('.')); // Existing is the PsfForRALS or the original shortcut
                                         psf.Added.Arguments = psf.Existing.Arguments;
+                                        psf.Added.LauncherWaitForDebug = psf.LauncherWaitForDebug;
 
                                         // Non-empty arguments are kept on the new shortcut and
                                         // also marked for migration.
@@ -931,6 +932,7 @@ namespace PsfTooling.UserControlComponents
                                         psf.Modified = new PsfShortcut();
                                         psf.Modified.FullName = psf.Existing.FullName;
                                         psf.Modified.Arguments = psf.Existing.Arguments;
+                                        psf.Modified.LauncherWaitForDebug = psf.LauncherWaitForDebug;
 
                                         if (psf.Modified.Arguments != null && psf.Modified.Arguments.Length > 0)
                                         {
@@ -1081,10 +1083,12 @@ namespace PsfTooling.UserControlComponents
                 psf.PsfConfigs.InjectTrace = InjectTrace.IsChecked;
                 psf.PsfConfigs.InjectMonitor = InjectMonitor.IsChecked;
                 psf.PsfConfigs.TraceWaitForDebugger = Wait4Debugger.IsChecked;
+                psf.PsfConfigs.TraceUsesEtw = UseEventLog.IsChecked;
                 psf.PsfConfigs.LaunchWaitForDebugger = LauncherWaitForDebug.IsChecked;
 
                 psf.PsfConfigs.InjectFileRedirection = InjectFileRedirection.IsChecked;
                 psf.PsfConfigs.FRF_IsExclusion = FRF_IsExclusion.IsChecked;
+                psf.PsfConfigs.FRF_IsGeneral = FRF_IsGeneral.IsChecked;
                 psf.PsfConfigs.FRF_IsAllKnownFolders = FRF_IsAllKnownFolders.IsChecked;
                 psf.PsfConfigs.FRF_IsAppDataRoaming = FRF_IsAppDataRoaming.IsChecked;
                 psf.PsfConfigs.FRF_IsAppDataLocal = FRF_IsAppDataLocal.IsChecked;
@@ -1194,6 +1198,8 @@ namespace PsfTooling.UserControlComponents
                 // New Shortcut
                 psf.Added = new PsfShortcut();
                 psf.Added.TargetPath = s;
+                psf.Added.Arguments = "";
+                psf.Added.LauncherWaitForDebug = psf.LauncherWaitForDebug;
                 // The working directory is the exe's folder, and the icon comes from the exe
                 // itself.
                 psf.Added.WorkingDirectory = s.Substring(0, s.LastIndexOf('\\'));
