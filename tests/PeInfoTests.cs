@@ -22,5 +22,22 @@ namespace PsfTooling.Tests
             Assert.Equal(ExeBitType.NOTPEFORMAT, info.bitwin.exebittype);
             Assert.False(info.isDotNet);
         }
+
+        [Fact]
+        public void ExeWithoutPeHeaderIsNotPeFormat()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString() + ".exe");
+            try
+            {
+                System.IO.File.WriteAllText(path, "echo this is a script, not a program");
+                AnalyzedPeInfo info = new AnalyzedPeInfo(path);
+                Assert.Equal(ExeBitType.NOTPEFORMAT, info.bitwin.exebittype);
+                Assert.Equal(ExeWinType.NOTPEFORMAT, info.bitwin.exewintype);
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }

@@ -109,6 +109,37 @@ namespace PsfTooling.Tests
         }
 
         [Fact]
+        public void MissingFileIsAnUnknownError()
+        {
+            PsfJson.PsfJson config = new PsfJson.PsfJson();
+            Assert.False(config.ReadFile(Path.Combine(Path.GetTempPath(), "no-such-dir", "config.json")));
+            Assert.Equal("Unknown error.", config.readErrorInfo.FormatError());
+        }
+
+        [Fact]
+        public void UnknownTraceSpellingsAreLeftOut()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "{\"processes\": [{\"executable\": \".*\", \"fixups\": [{\"dll\": \"TraceFixup.dll\", \"config\": " +
+                    "{\"traceMethod\": \"smoke\", \"traceLevels\": {\"default\": \"loud\", \"registry\": \"ignoreSuccess\"}}}]}]}");
+                PsfJson.PsfJson config = new PsfJson.PsfJson();
+                Assert.True(config.ReadFile(path));
+                JConfig_FixupConfig_Trace trace = config.jconfig.processes[0].fixups[0].config.trace;
+                Assert.Null(trace.traceMethod);
+                Assert.Equal(JConfig_TraceValues.NOTSPECIFIED, trace.tracelevels.Sdefault);
+                string written = config.GetUpdatedFormat;
+                Assert.DoesNotContain("default", written);
+                Assert.Contains("\"registry\": \"ignoreSuccess\"", written);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void FindAndIdRules()
         {
             PsfJson.PsfJson config = new PsfJson.PsfJson();
