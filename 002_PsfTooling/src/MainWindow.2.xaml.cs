@@ -484,13 +484,11 @@ namespace PsfTooling
             (sender as Button).IsEnabled = false;
             Debug.WriteLine("PsfTooling: Start ApplyFTAs");
 
-            // The order matters. ApplyFTAs marks FTAs as processed before ApplyClassesApplications
-            // sees the same list.
             ApplyFTAs(UC_FTAsInstance.PsfFtasList);
             ApplyProgIDs(UC_FTAsInstance.PsfProgIdsList);
             ApplyRegisteredApps(UC_FTAsInstance.Psf_RegisteredApplicationFTAList);
             ApplyUrls(UC_FTAsInstance.Psf_RegisteredApplicationURLsList);
-            ApplyClassesApplications(UC_FTAsInstance.PsfFtasList);
+            ApplyClassesApplications(UC_FTAsInstance.Psf_ClassesApplicationList);
             UC_FTAsInstance.ViewRefresh();
             // The fixes are applied before the JSON text is regenerated, so the text box reflects
             // them.
@@ -663,13 +661,13 @@ namespace PsfTooling
 
         // =======================================================================
         //  Main applications Classes loop  == FTA shell verbs for "applications"
-        //  FTAs ==> Shell ==> Verbs ->  NAME(ClassName), COMMAND and NotSps
+        //  Classes\Applications\<exe> ==> Shell ==> Verbs ->  NAME(ClassName), COMMAND and NotSps
         //     "NO ProgId based"
         // =======================================================================
 
-        private void ApplyClassesApplications(List<Psf_FTA> PsfFtasList, List<Psf_EnvVar> EnvVarlist = null)
+        private void ApplyClassesApplications(List<Psf_ClassesApplication> Psf_ClassesApplicationList, List<Psf_EnvVar> EnvVarlist = null)
         {
-            //  Loop through FTAs 
+            //  Loop through Classes Applications 
             Debug.WriteLine("PsfTooling: Start ApplyClassesApplications FTAs");
 
             if (config != null)
@@ -677,16 +675,16 @@ namespace PsfTooling
                 // The index restarts at 1 for the "OwA" prefix, so its numbering is separate from
                 // the "Fta" numbering in ApplyFTAs.
                 int FtaIndex = 1;
-                //  Loop through contents of FTAs ...
-                foreach (Psf_FTA tFTA in PsfFtasList)
+                //  Loop through contents of Classes Applications ...
+                foreach (Psf_ClassesApplication tCls in Psf_ClassesApplicationList)
                 {
-                    // ApplyFTAs runs before this method in Button_Click_ApplyFTAs and sets the
-                    // same IsProcessedIntoActionList flag, so entries it has already handled are
-                    // not processed again here.
-                    if (!tFTA.IsProcessedIntoActionList)
+                    if (!tCls.IsProcessedIntoActionList)
                     {
-                        if (tFTA.Shell != null)
+                        if (tCls.Shell != null)
                         {
+                            // The verbs are applied as those of an FTA whose key is
+                            // Applications\<exe>, with the entry's hive and settings.
+                            Psf_FTA tFTA = new Psf_FTA(tCls.IsHKLM, @"Applications\" + tCls.ExeName) { Shell = tCls.Shell, PsfConfigs = tCls.PsfConfigs };
                             foreach (PsfShellVerb ShVb in tFTA.Shell.Verbs)
                             {
                                 //  'Shell ==> Verbs ->  NAME, COMMAND and NotSps (does not use ProgId)
@@ -695,13 +693,10 @@ namespace PsfTooling
                             } // end foreach Command v2                          
                         }
 
-                        // Setting the flag here means that an FTA is turned into actions only by
-                        // whichever pass reaches it first, because both passes share the same
-                        // flag.
-                        tFTA.IsProcessedIntoActionList = true;
+                        tCls.IsProcessedIntoActionList = true;
                     }
 
-                } // end foreach fta
+                } // end foreach class
 
 
             }

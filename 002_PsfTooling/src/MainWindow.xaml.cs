@@ -105,9 +105,7 @@ namespace PsfTooling
             try
             {
                 System.Diagnostics.Debug.WriteLine("PsfTooling:       ApplyClassesApplications");
-                // Reuses the file-association list that ApplyFTAs consumed above, not a separate
-                // list.
-                this.ApplyClassesApplications(this.UC_EverythingInstance.PsfFtasList, this.UC_EverythingInstance.Psf_EnvVarsList);
+                this.ApplyClassesApplications(this.UC_EverythingInstance.Psf_ClassesApplicationList, this.UC_EverythingInstance.Psf_EnvVarsList);
             }
             catch (System.Exception eX)
             {

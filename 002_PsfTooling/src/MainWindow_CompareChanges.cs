@@ -339,6 +339,14 @@ namespace PsfTooling
             {
                 if (fta.IsProcessedIntoActionList) UpdateFTA(DontPerform, fta);
             }
+            // Processed Classes\Applications entries have their verbs rewritten under
+            // Applications\<exe>, as ApplyClassesApplications configured them.
+            List<Psf_ClassesApplication> classes = new List<Psf_ClassesApplication>(UC_FTAsInstance.Psf_ClassesApplicationList);
+            classes.AddRange(UC_EverythingInstance.Psf_ClassesApplicationList);
+            foreach (Psf_ClassesApplication cls in classes)
+            {
+                if (cls.IsProcessedIntoActionList) UpdateFTA(DontPerform, new Psf_FTA(cls.IsHKLM, @"Applications\" + cls.ExeName) { Shell = cls.Shell });
+            }
             // Processed ProgIDs, and the ProgIDs of processed URL handlers, have their verbs'
             // commands rewritten the way an FTA's OpenWithProgIds are.
             List<PsfProgID> progids = new List<PsfProgID>();
