@@ -143,6 +143,7 @@ namespace PsfTooling
                     newapp.id = config.ConvertNameToJsonID(cfn_Replace_FromPkg.GetNameNoExt()); // We'll do what the front end does.
                     newapp.executable = cfn_Target.GetFullName();
                     newapp.arguments = verb.Arguments;
+                    newapp.waitForDebugger = item.PsfConfigs.LaunchWaitForDebugger == true;
                     // workingdirectory is never left null, so the Length check for the monitor
                     // path below cannot fail on it.
                     if ((cfn_WorkDir.GetFullName()) != null) newapp.workingdirectory = cfn_WorkDir.GetFullName(); else newapp.workingdirectory = "";

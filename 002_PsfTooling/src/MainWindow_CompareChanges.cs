@@ -134,6 +134,8 @@ namespace PsfTooling
         private void MenuItem_File_New(object sender, RoutedEventArgs e)
         {
             config = new PsfJson.PsfJson();
+            // A new config has no file yet, so Save asks for one.
+            EditedJsonConfigFilename = null;
             UC_JsonConfigInstance.jcfile.Text = config.OrigFile;
             HideOverlays();
             UC_JsonConfigOverlay.Visibility = Visibility.Visible;
@@ -183,8 +185,8 @@ namespace PsfTooling
             else
             {
                 // After a save, the config, the editor text and the file name are cleared, so the
-                // next save with nothing loaded dereferences a null config.
-                config.WriteFile(EditedJsonConfigFilename, UC_JsonConfigInstance.jcfile.Text);
+                // next save with nothing loaded writes nothing.
+                config?.WriteFile(EditedJsonConfigFilename, UC_JsonConfigInstance.jcfile.Text);
                 UC_JsonConfigInstance.jcfile.Text = "";
                 config = null;
                 EditedJsonConfigFilename = null;
@@ -203,7 +205,7 @@ namespace PsfTooling
             if (dlg.ShowDialog() == true)
             {
                 string fn = dlg.FileName;
-                config.WriteFile(fn, UC_JsonConfigInstance.jcfile.Text);
+                config?.WriteFile(fn, UC_JsonConfigInstance.jcfile.Text);
                 config = null;
                 UC_JsonConfigInstance.jcfile.Text = "";
                 EditedJsonConfigFilename = null;
@@ -316,7 +318,7 @@ namespace PsfTooling
         /// <summary>
         /// Builds the actions list from what the program holds: config.json into the package
         /// folder, the processed shortcuts' added, modified and removed links, and the processed
-        /// file-type associations, ProgIDs and URL handlers. With DontPerform true nothing is
+        /// file-type associations, classes, ProgIDs and URL handlers. With DontPerform true nothing is
         /// written (preview).
         /// </summary>
         public void ImplementFixes(bool DontPerform)
@@ -410,14 +412,16 @@ namespace PsfTooling
             {
                 try
                 {
-                    // When config is null nothing is written, yet the action is still marked OK.
+                    // The action is OK only when a loaded config was written; with no config, or
+                    // when WriteFile fails, it is an Error.
+                    cc.ActionResult = ActionResults.Error;
                     if (config != null)
                     {
                         // What gets written is the text currently in the editor box, not only the
                         // parsed config, so edits made there are kept.
-                        config.WriteFile(targetfolder + "\\config.json", UC_JsonConfigInstance.jcfile.Text);
+                        if (config.WriteFile(targetfolder + "\\config.json", UC_JsonConfigInstance.jcfile.Text))
+                            cc.ActionResult = ActionResults.OK;
                     }
-                    cc.ActionResult = ActionResults.OK;
                    
                 }
                 catch (Exception go)

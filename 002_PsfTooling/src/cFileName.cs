@@ -29,7 +29,7 @@ namespace PsfTooling
         {
             List<FolderMap> maps = new List<FolderMap>();
             AddMap(maps, "SystemX86", Environment.SpecialFolder.SystemX86);
-            AddMap(maps, "System", Environment.SpecialFolder.System);
+            AddMap(maps, "SystemX64", Environment.SpecialFolder.System);
             AddMap(maps, "Windows", Environment.SpecialFolder.Windows);
             AddMap(maps, "ProgramFilesCommonX86", Environment.SpecialFolder.CommonProgramFilesX86);
             AddMap(maps, "ProgramFilesX86", Environment.SpecialFolder.ProgramFilesX86);
@@ -40,9 +40,9 @@ namespace PsfTooling
                 AddMap(maps, "ProgramFilesCommonX64", Environment.SpecialFolder.CommonProgramFiles);
                 AddMap(maps, "ProgramFilesX64", Environment.SpecialFolder.ProgramFiles);
             }
-            AddMap(maps, "LocalAppData", Environment.SpecialFolder.LocalApplicationData);
-            AddMap(maps, "RoamingAppData", Environment.SpecialFolder.ApplicationData);
-            AddMap(maps, "ProgramData", Environment.SpecialFolder.CommonApplicationData);
+            AddMap(maps, "Local AppData", Environment.SpecialFolder.LocalApplicationData);
+            AddMap(maps, "AppData", Environment.SpecialFolder.ApplicationData);
+            AddMap(maps, "Common AppData", Environment.SpecialFolder.CommonApplicationData);
             return maps;
         }
 
