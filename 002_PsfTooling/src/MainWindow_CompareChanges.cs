@@ -318,8 +318,8 @@ namespace PsfTooling
         /// <summary>
         /// Builds the actions list from what the program holds: config.json into the package
         /// folder, the processed shortcuts' added, modified and removed links, and the processed
-        /// file-type associations, classes, ProgIDs and URL handlers. With DontPerform true nothing is
-        /// written (preview).
+        /// file-type associations, classes, ProgIDs and URL handlers. With DontPerform true nothing
+        /// is written (preview).
         /// </summary>
         public void ImplementFixes(bool DontPerform)
         {

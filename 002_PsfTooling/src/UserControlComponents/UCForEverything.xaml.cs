@@ -900,104 +900,104 @@ namespace PsfTooling.UserControlComponents
         #region main search
         private void Button_Click_FindApps(object sender, RoutedEventArgs e)
         {
-            // A rejected script argument stops the search before anything changes, so Find and
-            // the settings stay usable for the correction.
-            if ((Check_StartScript.IsChecked == true && MightBeBadPseudo(ScriptArguments_StartScript.Text))
-                || (Check_EndScript.IsChecked == true && MightBeBadPseudo(ScriptArguments_EndScript.Text)))
-            {
-                MessageBox.Show("Script argument contains incorrect Pseudo-variable. Please correct using one of these:" +
-                    "\n\t%MsixPackageRoot%" +
-                    "\n\t%MsixWritablePackageRoot%","Script Warning",MessageBoxButton.OK, MessageBoxImage.Asterisk);
-                return;
-            }
-            // Only the result rows are cleared, not the item lists. The button is disabled at the
-            // start of this handler and stays disabled, so the search runs once per instance of
-            // this control.
+            // Only the result rows are cleared, not the item lists. Once a search starts the button
+            // is disabled and stays disabled, so the search runs once per instance of this control.
             EverythingResults.Clear();
 
             try
             {
-                (sender as Button).IsEnabled = false;
-                //Scale down the UC so we can click the hidden next button 
-                UC_Config.IsEnabled = false;
-                // Scaling the configuration panel to 75% width and 60% height frees room for the
-                // results list. UpdateLayout applies the change before the search runs.
-                ScaleTransform newTransform = new ScaleTransform();
-                newTransform.CenterX = .5;
-                newTransform.CenterY = 0;
-                newTransform.ScaleX = .75;
-                newTransform.ScaleY = .6;
-                UC_Config.LayoutTransform = newTransform;
-                UC_MainGrid.UpdateLayout();
-
-                Mouse.OverrideCursor = Cursors.Wait;
-                (sender as Button).IsEnabled = false;
-
-                //Do restricted search for shortcuts
-                List<String> scList = FindAllNewShortcuts();
-                AddShortcutsToList(scList.ToArray(), false, false);
-                PostResult(EverythingTypes.Shortcuts, "Shortcuts found:", PsfShortcutsList.Count, false, false, "");
-
-                //Find all executables in list of known install folders, skipping windows
-                foreach (var thisPvad in Pvad_PotentialItems)
+                // When a script argument is rejected, no search runs and the handler returns with
+                // Find and the settings still usable and Apply unchanged, so it can be corrected.
+                if ((Check_StartScript.IsChecked == true && MightBeBadPseudo(ScriptArguments_StartScript.Text))
+                    || (Check_EndScript.IsChecked == true && MightBeBadPseudo(ScriptArguments_EndScript.Text)))
                 {
-                    // This is a case-insensitive prefix test against the Windows folder. Any
-                    // install folder whose path begins with that text is skipped.
-                    if (!thisPvad.Path.ToUpper().StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToUpper())) FindInFolderIfNew(thisPvad.Path);
+                    MessageBox.Show("Script argument contains incorrect Pseudo-variable. Please correct using one of these:" +
+                        "\n\t%MsixPackageRoot%" +
+                        "\n\t%MsixWritablePackageRoot%","Script Warning",MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
                 }
-
-                PostResult(EverythingTypes.Executables, "Additional executable files found:", PsfExesList.Count, false, false, "");
-
-
-                //Check for software\classes keys
-                TimeSpan tsInterval;
-                // 60 minutes times 600,000,000 ticks per minute gives 36,000,000,000 ticks, or
-                // one hour. The int is widened to long, so large minute values do not
-                // overflow.
-                tsInterval = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
-
-                // The 64-bit view reads the native keys even when the process runs as 32-bit.
-                var baseHklmkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-                var HkLmSubkey = baseHklmkey.OpenSubKey("SOFTWARE");
-                var Hklmkey = baseHklmkey.OpenSubKey(@"SOFTWARE\Classes");
-                ProcessClassesKey4NewUpdated(true, Hklmkey, tsInterval);
-                ProcessRegisteredApplicationsKey4New(true, baseHklmkey, tsInterval);
-
-                var baseHkcukey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
-                var HkCuSubkey = baseHkcukey.OpenSubKey("SOFTWARE");
-                var Hkcukey = baseHkcukey.OpenSubKey(@"SOFTWARE\Classes");
-                ProcessClassesKey4NewUpdated(false, Hkcukey, tsInterval);
-                ProcessRegisteredApplicationsKey4New(false, baseHkcukey, tsInterval);
-
-                PostResult(EverythingTypes.FTAs, "File Type Associations found:", PsfFtasList.Count, false, false, "");
-                PostResult(EverythingTypes.ProgIDs, "ProgIds found:", PsfProgIdsList.Count, false, false, "");
-                PostResult(EverythingTypes.RaFTAs, "Registered Application FTAs found:", Psf_RegisteredApplicationFTAList.Count, false, false, "");
-                PostResult(EverythingTypes.RaURLs, "Registered Application Url Handlers found:", Psf_RegisteredApplicationURLsList.Count, false, false, "");
-                PostResult(EverythingTypes.Classes, "Other Classes found:", Psf_ClassesApplicationList.Count, false, false, "");
-
-                //EnvVar processing in same routine
-                if (InjectEnvVar.IsChecked==true)
+                else
                 {
-                    // Environment variables are searched only when the EnvVar fixup is
-                    // checked. Otherwise no Envs row is posted.
-                    TimeSpan tsInterval2;
-                    tsInterval2 = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
+                    Mouse.OverrideCursor = Cursors.Wait;
+                    (sender as Button).IsEnabled = false;
+                    //Scale down the UC so we can click the hidden next button 
+                    UC_Config.IsEnabled = false;
+                    // Scaling the configuration panel to 75% width and 60% height frees room for the
+                    // results list. UpdateLayout applies the change before the search runs.
+                    ScaleTransform newTransform = new ScaleTransform();
+                    newTransform.CenterX = .5;
+                    newTransform.CenterY = 0;
+                    newTransform.ScaleX = .75;
+                    newTransform.ScaleY = .6;
+                    UC_Config.LayoutTransform = newTransform;
+                    UC_MainGrid.UpdateLayout();
 
-                    Psf_EnvVarsList = ProcessEnvVars4NewUpdated(tsInterval2);
-                    string extraNotes = "";
-                    if (Psf_EnvVarsList.Count > 0) extraNotes = "Note: You may want to trim this list!";
-                    PostResult(EverythingTypes.Envs, "Potential Environemt Variables found:", Psf_EnvVarsList.Count, false, false, extraNotes);
+                    //Do restricted search for shortcuts
+                    List<String> scList = FindAllNewShortcuts();
+                    AddShortcutsToList(scList.ToArray(), false, false);
+                    PostResult(EverythingTypes.Shortcuts, "Shortcuts found:", PsfShortcutsList.Count, false, false, "");
+
+                    //Find all executables in list of known install folders, skipping windows
+                    foreach (var thisPvad in Pvad_PotentialItems)
+                    {
+                        // This is a case-insensitive prefix test against the Windows folder. Any
+                        // install folder whose path begins with that text is skipped.
+                        if (!thisPvad.Path.ToUpper().StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.Windows).ToUpper())) FindInFolderIfNew(thisPvad.Path);
+                    }
+
+                    PostResult(EverythingTypes.Executables, "Additional executable files found:", PsfExesList.Count, false, false, "");
+
+
+                    //Check for software\classes keys
+                    TimeSpan tsInterval;
+                    // 60 minutes times 600,000,000 ticks per minute gives 36,000,000,000 ticks, or
+                    // one hour. The int is widened to long, so large minute values do not
+                    // overflow.
+                    tsInterval = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
+
+                    // The 64-bit view reads the native keys even when the process runs as 32-bit.
+                    var baseHklmkey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+                    var HkLmSubkey = baseHklmkey.OpenSubKey("SOFTWARE");
+                    var Hklmkey = baseHklmkey.OpenSubKey(@"SOFTWARE\Classes");
+                    ProcessClassesKey4NewUpdated(true, Hklmkey, tsInterval);
+                    ProcessRegisteredApplicationsKey4New(true, baseHklmkey, tsInterval);
+
+                    var baseHkcukey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                    var HkCuSubkey = baseHkcukey.OpenSubKey("SOFTWARE");
+                    var Hkcukey = baseHkcukey.OpenSubKey(@"SOFTWARE\Classes");
+                    ProcessClassesKey4NewUpdated(false, Hkcukey, tsInterval);
+                    ProcessRegisteredApplicationsKey4New(false, baseHkcukey, tsInterval);
+
+                    PostResult(EverythingTypes.FTAs, "File Type Associations found:", PsfFtasList.Count, false, false, "");
+                    PostResult(EverythingTypes.ProgIDs, "ProgIds found:", PsfProgIdsList.Count, false, false, "");
+                    PostResult(EverythingTypes.RaFTAs, "Registered Application FTAs found:", Psf_RegisteredApplicationFTAList.Count, false, false, "");
+                    PostResult(EverythingTypes.RaURLs, "Registered Application Url Handlers found:", Psf_RegisteredApplicationURLsList.Count, false, false, "");
+                    PostResult(EverythingTypes.Classes, "Other Classes found:", Psf_ClassesApplicationList.Count, false, false, "");
+
+                    //EnvVar processing in same routine
+                    if (InjectEnvVar.IsChecked==true)
+                    {
+                        // Environment variables are searched only when the EnvVar fixup is
+                        // checked. Otherwise no Envs row is posted.
+                        TimeSpan tsInterval2;
+                        tsInterval2 = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
+
+                        Psf_EnvVarsList = ProcessEnvVars4NewUpdated(tsInterval2);
+                        string extraNotes = "";
+                        if (Psf_EnvVarsList.Count > 0) extraNotes = "Note: You may want to trim this list!";
+                        PostResult(EverythingTypes.Envs, "Potential Environemt Variables found:", Psf_EnvVarsList.Count, false, false, extraNotes);
+                    }
+
+                    TimeSpan tsInterval3;
+                    tsInterval3 = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
+                    ProcessFonts4NewUpdated(tsInterval);
+
+                    string fontNotes = "Note: Informational only; View item to see Manifest syntax.";
+                    // The font row is always posted and always viewable. Its note depends on
+                    // whether any fonts were found.
+                    if (FontsDetected.Count > 0) fontNotes = "Note: Requires manual AppXManifest changes; View item to copy to clipboard.";
+                    PostResult(EverythingTypes.Fonts, "Fonts found:", FontsDetected.Count, false, true, fontNotes);
                 }
-
-                TimeSpan tsInterval3;
-                tsInterval3 = new TimeSpan((ConfigSearchMiniutes * TimeSpan.TicksPerMinute));
-                ProcessFonts4NewUpdated(tsInterval);
-
-                string fontNotes = "Note: Informational only; View item to see Manifest syntax.";
-                // The font row is always posted and always viewable. Its note depends on
-                // whether any fonts were found.
-                if (FontsDetected.Count > 0) fontNotes = "Note: Requires manual AppXManifest changes; View item to copy to clipboard.";
-                PostResult(EverythingTypes.Fonts, "Fonts found:", FontsDetected.Count, false, true, fontNotes);
 
                 SuggestionBox.IsEnabled = false;  //Can't go back, so remove suggestion Box to make avail for next panel
                 NextStep_Button.IsEnabled = true;
