@@ -24,6 +24,27 @@ namespace PsfTooling.Tests
         }
 
         [Fact]
+        public void EmbeddedManifestGivesRunLevelAndUiAccess()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString() + ".exe");
+            try
+            {
+                System.IO.File.WriteAllText(path, "MZ" + new string('\0', 2000) +
+                    "<assembly xmlns=\"urn:schemas-microsoft-com:asm.v1\" manifestVersion=\"1.0\"><trustInfo><security><requestedPrivileges>" +
+                    "<requestedExecutionLevel level=\"requireAdministrator\" uiAccess=\"true\"/></requestedPrivileges></security></trustInfo></assembly>" +
+                    new string('\0', 100));
+                AnalyzedPeInfo info = new AnalyzedPeInfo(path);
+                Assert.Equal(ManifestTypes.Internal, info.AnalyzedExeManifest.ManifestType);
+                Assert.Equal(ManifestRunLevels.RequireAdministrator, info.AnalyzedExeManifest.ManifestHasElevation);
+                Assert.Equal(ManifestUIAcccesses.True, info.AnalyzedExeManifest.ManifestUIAccess);
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void ExeWithoutPeHeaderIsNotPeFormat()
         {
             string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString() + ".exe");
