@@ -916,7 +916,9 @@ namespace PsfJson
                                         // file. If config comes first, dll is still null, no
                                         // branch matches, and no config is stored. A
                                         // WaitForDebugger dll never gets a config object built.
-                                        if (fixups.dll != null && fixups.dll.ToUpper().Contains("WAITFORDEBUGGER")) { break; }
+                                        // A config that is not read is skipped whole, so the
+                                        // reader stays on this fixup.
+                                        if (fixups.dll != null && fixups.dll.ToUpper().Contains("WAITFORDEBUGGER")) { reader.Skip(); break; }
                                         // Matching is a case-insensitive substring test, so
                                         // "TraceFixup64.dll" selects the trace reader. The first
                                         // branch that matches wins, so the order of these tests
@@ -945,6 +947,14 @@ namespace PsfJson
                                         {
                                             fixups.config = new JConfig_FixupConfig();
                                             fixups.config.envvar = ReadConfigEnvVar(reader);
+                                        }
+                                        else
+                                        {
+                                            if (readErrorInfo == null)
+                                            {
+                                                readErrorInfo = new ReadErrorInfo(reader, "Unexpected parameter " + reader.Value.ToString());
+                                            }
+                                            reader.Skip();
                                         }
                                         break;
                                     }
@@ -1007,13 +1017,10 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            // waitForDebugger takes a JSON boolean (as the writer
-                                            // writes it) or a string. The flags below are only
-                                            // taken from string values: a JSON boolean has no
-                                            // string Value, so it becomes null, and
-                                            // Convert.ToBoolean(null string) gives false. A string
-                                            // other than "true" or "false" throws and fails the
-                                            // read.
+                                            // waitForDebugger and the flags below take a JSON
+                                            // boolean (as the writer writes them) or a string. A
+                                            // string other than "true" or "false" throws and fails
+                                            // the read.
                                             trace.waitForDebugger = Convert.ToBoolean(reader.Value);
                                         }
                                         break;
@@ -1022,7 +1029,7 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            trace.traceFunctionEntry = Convert.ToBoolean(reader.Value as string);
+                                            trace.traceFunctionEntry = Convert.ToBoolean(reader.Value);
                                         }
                                         break;
                                     }
@@ -1030,7 +1037,7 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            trace.traceCallingModule = Convert.ToBoolean((reader.Value as string));
+                                            trace.traceCallingModule = Convert.ToBoolean(reader.Value);
                                         }
                                         break;
                                     }
@@ -1038,7 +1045,7 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            trace.ignoreDllLoad = Convert.ToBoolean((reader.Value as string));
+                                            trace.ignoreDllLoad = Convert.ToBoolean(reader.Value);
                                         }
                                         break;
                                     }
@@ -2459,10 +2466,12 @@ namespace PsfJson
                 if (this.jconfig != null)
                 {
                     WriteCurrFile();
-                    StreamWriter file = new StreamWriter(path, false);
-                    file.Write(currfile);
-                    file.Flush();
-                    file.Close();
+                    using (StreamWriter file = new StreamWriter(path, false))
+                    {
+                        file.Write(currfile);
+                        file.Flush();
+                        file.Close();
+                    }
                     succeeded = true;
                 }
             }
@@ -2480,10 +2489,12 @@ namespace PsfJson
             bool succeeded = false;
             try
             {
-                StreamWriter file = new StreamWriter(path, false);
-                file.Write(contents);
-                file.Flush();
-                file.Close();
+                using (StreamWriter file = new StreamWriter(path, false))
+                {
+                    file.Write(contents);
+                    file.Flush();
+                    file.Close();
+                }
                 succeeded = true;
             }
             catch
@@ -2711,13 +2722,12 @@ namespace PsfJson
                     writer.WriteStartArray();
                     // WaitForDebugger fixups are written in a first pass with only their dll, so
                     // they come before all other fixups and their config is dropped. The second
-                    // pass at 2570 writes everything else in list order. Both passes call ToUpper
-                    // on dll, so every fixup must have a non-null dll here.
+                    // pass at 2570 writes everything else in list order. A fixup without a dll is
+                    // written in the second pass as an empty object, and one without a config
+                    // with its dll alone.
                     foreach (JConfigFixup fixup in process.fixups)
                     {
-                        // The null check on dll inside this block comes after dll has already been
-                        // dereferenced, so it only guards the write of the property.
-                        if (fixup.dll.ToUpper().Contains("WAITFORDEBUGGER"))
+                        if (fixup.dll != null && fixup.dll.ToUpper().Contains("WAITFORDEBUGGER"))
                         {
                             writer.WriteStartObject();
                             if (fixup.dll != null)
@@ -2730,14 +2740,14 @@ namespace PsfJson
                     }
                     foreach (JConfigFixup fixup in process.fixups)
                     {
-                        if (!fixup.dll.ToUpper().Contains("WAITFORDEBUGGER"))
+                        if (fixup.dll == null || !fixup.dll.ToUpper().Contains("WAITFORDEBUGGER"))
                         {
                             writer.WriteStartObject();
                             if (fixup.dll != null)
                             {
                                 writer.WritePropertyName("dll");
                                 writer.WriteValue(fixup.dll);
-                                if (fixup.dll.ToUpper().Contains("TRACEFIXUP"))
+                                if (fixup.config != null && fixup.dll.ToUpper().Contains("TRACEFIXUP"))
                                 {
                                     writer.WritePropertyName("config");
                                     writer.WriteStartObject();
@@ -2782,15 +2792,61 @@ namespace PsfJson
                                             }
                                             writer.WriteEndObject();
                                         }
+                                        if (fixup.config.trace.breakon != null)
+                                        {
+                                            writer.WritePropertyName("breakon");
+                                            writer.WriteStartObject();
+                                            if (fixup.config.trace.breakon.Sdefault != JConfig_TraceValues.NOTSPECIFIED)
+                                            {
+                                                writer.WritePropertyName("default");
+                                                writer.WriteValue(fixup.config.trace.breakon.Sdefault.ToString());
+                                            }
+                                            if (fixup.config.trace.breakon.dynamicLinkLibrary != JConfig_TraceValues.NOTSPECIFIED)
+                                            {
+                                                writer.WritePropertyName("dynamicLinkLibrary");
+                                                writer.WriteValue(fixup.config.trace.breakon.dynamicLinkLibrary.ToString());
+                                            }
+                                            if (fixup.config.trace.breakon.filesystem != JConfig_TraceValues.NOTSPECIFIED)
+                                            {
+                                                writer.WritePropertyName("filesystem");
+                                                writer.WriteValue(fixup.config.trace.breakon.filesystem.ToString());
+                                            }
+                                            if (fixup.config.trace.breakon.processAndThread != JConfig_TraceValues.NOTSPECIFIED)
+                                            {
+                                                writer.WritePropertyName("processAndThread");
+                                                writer.WriteValue(fixup.config.trace.breakon.processAndThread.ToString());
+                                            }
+                                            if (fixup.config.trace.breakon.registry != JConfig_TraceValues.NOTSPECIFIED)
+                                            {
+                                                writer.WritePropertyName("registry");
+                                                writer.WriteValue(fixup.config.trace.breakon.registry.ToString());
+                                            }
+                                            writer.WriteEndObject();
+                                        }
                                         if (fixup.config.trace.waitForDebugger == true)
                                         {
                                             writer.WritePropertyName("waitForDebugger");
                                             writer.WriteValue(fixup.config.trace.waitForDebugger);
                                         }
+                                        if (fixup.config.trace.traceFunctionEntry)
+                                        {
+                                            writer.WritePropertyName("traceFunctionEntry");
+                                            writer.WriteValue(fixup.config.trace.traceFunctionEntry);
+                                        }
+                                        if (fixup.config.trace.traceCallingModule)
+                                        {
+                                            writer.WritePropertyName("traceCallingModule");
+                                            writer.WriteValue(fixup.config.trace.traceCallingModule);
+                                        }
+                                        if (fixup.config.trace.ignoreDllLoad)
+                                        {
+                                            writer.WritePropertyName("ignoreDllLoad");
+                                            writer.WriteValue(fixup.config.trace.ignoreDllLoad);
+                                        }
                                     }
                                     writer.WriteEndObject();
                                 }
-                                else if (fixup.dll.ToUpper().Contains("FILEREDIRECTIONFIXUP"))
+                                else if (fixup.config != null && fixup.dll.ToUpper().Contains("FILEREDIRECTIONFIXUP"))
                                 {
                                     writer.WritePropertyName("config");
                                     writer.WriteStartObject();
@@ -2954,7 +3010,7 @@ namespace PsfJson
                                     writer.WriteEndObject();
                                     writer.WriteEndObject();
                                 }
-                                else if (fixup.dll.ToUpper().Contains("DYNAMICLIBRARYFIXUP"))
+                                else if (fixup.config != null && fixup.dll.ToUpper().Contains("DYNAMICLIBRARYFIXUP"))
                                 {
                                     writer.WritePropertyName("config");
                                     writer.WriteStartObject();
@@ -2990,7 +3046,7 @@ namespace PsfJson
                                     }
                                     writer.WriteEndObject();
                                 }
-                                else if (fixup.dll.ToUpper().Contains("REGLEGACYFIXUPS"))
+                                else if (fixup.config != null && fixup.dll.ToUpper().Contains("REGLEGACYFIXUPS"))
                                 {
                                     // The registry config is written as an array holding one
                                     // object with a "remediation" array, even when there are no
@@ -3049,7 +3105,7 @@ namespace PsfJson
                                     writer.WriteEndObject();
                                     writer.WriteEndArray();
                                 }
-                                else if (fixup.dll.ToUpper().Contains("ENVVARFIXUP"))
+                                else if (fixup.config != null && fixup.dll.ToUpper().Contains("ENVVARFIXUP"))
                                 {
                                     writer.WritePropertyName("config");
                                     writer.WriteStartObject();
