@@ -140,6 +140,40 @@ namespace PsfTooling.Tests
         }
 
         [Fact]
+        public void ReadConfigSavesAndReadsBack()
+        {
+            string path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "{\"processes\": [{\"executable\": \".*\", \"fixups\": [" +
+                    "{\"dll\": \"MFRFixup.dll\", \"config\": {\"overrideLocalRedirections\": [{\"name\": \"x\"}]}}, " +
+                    "{\"dll\": \"TraceFixup.dll\", \"config\": {\"breakon\": {\"filesystem\": \"allFailures\"}, \"traceFunctionEntry\": true, \"traceCallingModule\": true, \"ignoreDllLoad\": true}}, " +
+                    "{\"config\": {\"forcePackageDllUse\": true}, \"dll\": \"DynamicLibraryFixup.dll\"}, {\"dll\": \"EnvVarFixup.dll\"}]}, " +
+                    "{\"executable\": \"App.exe\"}]}");
+                PsfJson.PsfJson config = new PsfJson.PsfJson();
+                Assert.True(config.ReadFile(path));
+                Assert.Equal("App.exe", config.jconfig.processes[1].executable);
+                Assert.Equal("Unexpected parameter config\nLine 1, position 80, path 'processes[0].fixups[0].config'.", config.readErrorInfo.FormatError());
+                Assert.True(config.WriteFile(path));
+
+                PsfJson.PsfJson back = new PsfJson.PsfJson();
+                Assert.True(back.ReadFile(path));
+                Assert.Null(back.readErrorInfo);
+                Assert.Equal(back.OrigFile, back.GetUpdatedFormat);
+                List<JConfigFixup> fixups = back.jconfig.processes[0].fixups;
+                Assert.Equal(4, fixups.Count);
+                JConfig_FixupConfig_Trace trace = fixups[1].config.trace;
+                Assert.Equal(JConfig_TraceValues.allFailures, trace.breakon.filesystem);
+                Assert.True(trace.traceFunctionEntry && trace.traceCallingModule && trace.ignoreDllLoad);
+                Assert.Null(fixups[3].config);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void FindAndIdRules()
         {
             PsfJson.PsfJson config = new PsfJson.PsfJson();
