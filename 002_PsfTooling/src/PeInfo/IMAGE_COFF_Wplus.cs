@@ -40,7 +40,7 @@ namespace PsfTooling.PeInfo
         {
             // When this check fails, no field is read and every member keeps its zero default,
             // including nextOffset.
-            if ((startOffset + 84) < LengthOfBuffer)//the pe header offset+148 exist?
+            if ((startOffset + 88) <= LengthOfBuffer)//the pe header offset+148 exist?
             {
                 int s = startOffset;
 

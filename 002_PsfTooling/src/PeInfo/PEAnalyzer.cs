@@ -183,7 +183,9 @@ namespace PsfTooling.PeInfo
 
                             if(datadirs.Count > 14 && datadirs[14].Size!=0   /*CLR Runtime Header component size*/ )
                             {
-                                Cor20 = new IMAGE_COR20HEADER(buffer, LengthOfBuffer, (int)sh.PointerToRawData);
+                                // The header sits at the directory's address mapped to the file through
+                                // this section; the constructor reads the 8 bytes before it first.
+                                Cor20 = new IMAGE_COR20HEADER(buffer, LengthOfBuffer, (int)(datadirs[14].VirtualAddress - sh.Virtualaddress + sh.PointerToRawData) - 8);
                             }
                             break;
                         }
@@ -220,7 +222,7 @@ namespace PsfTooling.PeInfo
         public IMAGE_COR20HEADER(byte[] buffer, int LengthOfBuffer, int startOffset)
         {
 
-            if (startOffset + 80 < LengthOfBuffer)
+            if (startOffset + 84 < LengthOfBuffer)
             {
                 int offset = startOffset;
 
@@ -249,7 +251,7 @@ namespace PsfTooling.PeInfo
                 offset += 4;
 
                 for (int i = 0; i < 40; i++)
-                    this.Unknown[i] = buffer[startOffset + i];
+                    this.Unknown[i] = buffer[offset + i];
                 offset += 40;
             }
         }
@@ -438,7 +440,7 @@ namespace PsfTooling.PeInfo
 
         public IMAGE_COFF_OH_Wnotplus(byte[] buffer, int LengthOfBuffer, int startOffset)
         {
-            if (startOffset + 64 < LengthOfBuffer)
+            if (startOffset + 68 <= LengthOfBuffer)
             {
                 int offset = startOffset;
                 Imagebase = BitConverter.ToUInt32(buffer, offset);
