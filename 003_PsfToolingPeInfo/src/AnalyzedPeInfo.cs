@@ -105,10 +105,9 @@ namespace PsfTooling.PeInfo
 										// native image; the bitness can only be inferred from the
 										// folder in the path.
 										this.bitwin.exebittype = ExeBitType.Unknown;
-										// Upper-casing makes the match case-insensitive. The
-										// patterns use forward slashes, so a path with backslashes
-										// never matches and stays Unknown.
-										string PathNameUpped = PathName.ToUpper();
+										// Upper-casing makes the match case-insensitive, and
+										// backslashes become the forward slashes the patterns use.
+										string PathNameUpped = PathName.ToUpper().Replace('\\', '/');
 										if (PathNameUpped.EndsWith(".NI.DLL") || PathNameUpped.EndsWith(".NI.EXE"))
 										{
 											this.isNativeImage = true;
@@ -133,8 +132,8 @@ namespace PsfTooling.PeInfo
 
 								if (PEcoff_headercs.pecoff_header.Cor20 != null)
 								{   // MANAGED CODE
-									// In a 64-bit header, managed code without ILONLY or
-									// 32BITREQUIRED is x64-only; ILONLY still counts as AnyCPU.
+									// In a 64-bit header, managed code without 32BITREQUIRED is
+									// x64-only, with or without ILONLY.
 									this.isDotNet = true;
 
 									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0)
@@ -145,7 +144,7 @@ namespace PsfTooling.PeInfo
 									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_ILONLY)
 										!= 0)
 									{
-										this.bitwin.exebittype = ExeBitType.AnyCPU;
+										this.bitwin.exebittype = ExeBitType.x64;
 									}
 									else
 									{
@@ -280,10 +279,10 @@ namespace PsfTooling.PeInfo
 											switch (reader.NodeType)
 											{
 												case XmlNodeType.Element:
-													string nn = reader.Name.ToUpper();
-													// Element names are compared upper-cased, so a
-													// prefix like "asmv3:requestedExecutionLevel" does
-													// not match.
+													string nn = reader.LocalName.ToUpper();
+													// Element names are compared upper-cased and without
+													// their prefix, so "asmv3:requestedExecutionLevel"
+													// matches too.
 													if ((nn == "REQUESTEDEXECUTIONLEVEL"
 														|| nn == "FILEEXCLUSION") && reader.HasAttributes)
 													{
