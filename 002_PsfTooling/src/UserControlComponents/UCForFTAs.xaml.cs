@@ -453,7 +453,10 @@ namespace PsfTooling.UserControlComponents
         private void UpdateOptionalUIs(Psf_Configs configs)
         {
             if (configs.InjectTrace == true)
+            {
                 InjectTrace_Checked(null, null);
+                InjectMonitor.IsChecked = configs.InjectMonitor;
+            }
             else
                 InjectTrace_Unchecked(null, null);
 
@@ -507,12 +510,18 @@ namespace PsfTooling.UserControlComponents
             // hive root, because it resolves its paths from there.
             ProcessClassesKey4NewUpdated(true, tClasses64RK, ts);
             ProcessRegisteredApplicationsKey4New(true, tHKLM64RK, ts);
+            tClasses64RK.Close();
+            tSOFTWARE64RK.Close();
+            tHKLM64RK.Close();
 
             Microsoft.Win32.RegistryKey Hkcu64BitRK = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
             Microsoft.Win32.RegistryKey HkcuSoftware64BitRK = Hkcu64BitRK.OpenSubKey("SOFTWARE");
             Microsoft.Win32.RegistryKey HkcuClasses64BitRK = Hkcu64BitRK.OpenSubKey("SOFTWARE\\Classes");
             ProcessClassesKey4NewUpdated(false, HkcuClasses64BitRK, ts);
             ProcessRegisteredApplicationsKey4New(false, Hkcu64BitRK, ts);
+            HkcuClasses64BitRK.Close();
+            HkcuSoftware64BitRK.Close();
+            Hkcu64BitRK.Close();
 
             // ItemsSource is bound to the same list instances the scans fill, so ViewRefresh and
             // the remove handlers act on exactly what is shown.
@@ -595,6 +604,8 @@ namespace PsfTooling.UserControlComponents
                             {
                                 PsfFtasList.Add(value);
                             }
+                            shellKey?.Close();
+                            extKey.Close();
                         }
                         else
                         {
@@ -636,8 +647,11 @@ namespace PsfTooling.UserControlComponents
                                 value.PsfConfigs.InjectEnvVar = InjectEnvVarFixup.IsChecked;
                                 value.PsfConfigs.EnvVarIsReadOnly = EnvVar_IsReadOnly.IsChecked;
                                 value.PsfConfigs.InjectWaitForDebugger = InjectWaitForDebugger.IsChecked;
-                                // The entry is added only if Shell already holds at least one
-                                // verb.
+                                // Shell is read from the extension's shell key, as above. The
+                                // entry is added only if Shell holds at least one verb.
+                                using (Microsoft.Win32.RegistryKey extKey = key.OpenSubKey(name))
+                                using (Microsoft.Win32.RegistryKey shellKey = extKey.OpenSubKey("shell"))
+                                    value.Shell = ProcessShell(shellKey);
                                 if (value.Shell != null && value.Shell.Verbs.Count > 0)
                                 {
                                     PsfFtasList.Add(value);
@@ -673,9 +687,12 @@ namespace PsfTooling.UserControlComponents
                                             if (value.Shell != null)
                                                 Psf_ClassesApplicationList.Add(value);
                                         }
+                                        shellKey?.Close();
+                                        exeKey.Close();
                                     }
                                 }
                             }
+                            applicationsKey.Close();
                         }
                     }
                     else if (!(
@@ -714,6 +731,8 @@ namespace PsfTooling.UserControlComponents
                                         }
                                     }
                                 }
+                                shellKey?.Close();
+                                progIdAndSubkeysKey.Close();
                             }
                         }
                     }
@@ -1061,6 +1080,8 @@ namespace PsfTooling.UserControlComponents
             int ret = RegQueryInfoKey(hResult, RetClass, ref cchClass, IntPtr.Zero, out lpcSubKeys, out lpcbMaxSubKeyLen,
                 out lpcbMaxClassLen, out lpcValues, out lpcbMaxValueNameLen, out lpcbMaxValueLen,
                 out lpcbSecurityDescriptor, out lpftLastWriteTime);
+            if (result == 0)
+                RegCloseKey(hResult);
             // FromFileTime turns the UTC FILETIME into local time, which matches the local
             // DateTime.Now it is compared with.
             DateTime lastWrite = DateTime.FromFileTime(lpftLastWriteTime);
@@ -1087,6 +1108,8 @@ namespace PsfTooling.UserControlComponents
             int result = RegOpenKeyEx_DllImport(key, path, 0, regType, out hResult);      // not using the local result wrappper
 
             bool returnPathInfo = true;
+            if (result == 0)
+                RegCloseKey(hResult);
 
             return false;
         }
@@ -1107,6 +1130,9 @@ namespace PsfTooling.UserControlComponents
     uint  ulOptions,
     int samDesired,
     out UIntPtr phkResult);
+
+        [DllImport("advapi32.dll")]
+        private static extern int RegCloseKey(UIntPtr hKey);
 
         /// <summary>
         /// This is limited to FTAs, as FSLogix only supports that path
@@ -1382,8 +1408,11 @@ namespace PsfTooling.UserControlComponents
 
         private void InjectDynamicLibrary_Unchecked(object sender, RoutedEventArgs e)
         {
-            FRFConfig_Label.Visibility = Visibility.Hidden;
-            FRFConfig.Visibility = Visibility.Hidden;
+            if (InjectFileRedirection.IsChecked != true)
+            {
+                FRFConfig_Label.Visibility = Visibility.Hidden;
+                FRFConfig.Visibility = Visibility.Hidden;
+            }
         }
 
         private void InjectEnvVar_Checked(object sender, RoutedEventArgs e)
