@@ -57,6 +57,9 @@ namespace PsfTooling.UserControlComponents
             int samDesired,
             out UIntPtr phkResult);
 
+        [DllImport("advapi32.dll", EntryPoint = "RegCloseKey")]
+        static extern int RegCloseKey(UIntPtr hKey);
+
         /// <summary>
         /// These lists are filled by the search and passed by reference to the detail windows,
         /// which may edit them.
@@ -1979,6 +1982,8 @@ namespace PsfTooling.UserControlComponents
                                 psfFtaOw.PsfConfigs.EnvVarIsReadOnly = this.EnvVar_IsReadOnly.IsChecked;
                                 psfFtaOw.PsfConfigs.InjectWaitForDebugger = this.InjectWaitForDebugger.IsChecked;
 
+                                // Shell is read from the extension's shell key, as above.
+                                psfFtaOw.Shell = ProcessShell(key.OpenSubKey(subkeyName).OpenSubKey("shell"));
                                 if (psfFtaOw.Shell != null && psfFtaOw.Shell.Verbs.Count > 0)
                                 {
                                     PsfFtasList.Add(psfFtaOw);
@@ -2376,7 +2381,7 @@ namespace PsfTooling.UserControlComponents
             if (!isHklm) hkey = HKEY_CURRENT_USER;
 
             UIntPtr phkResult;
-            RegOpenKeyEx_DllImport(hkey, path, 0, KEY_QUERY_VALUE, out phkResult);
+            int openStatus = RegOpenKeyEx_DllImport(hkey, path, 0, KEY_QUERY_VALUE, out phkResult);
             bool result = true;
 
             StringBuilder classNameBuilder = new StringBuilder(1024);
@@ -2396,6 +2401,7 @@ namespace PsfTooling.UserControlComponents
                  out maxValueValueLength,
                  out securityDescriptorSize,
                  out lastWriteTime);
+            if (openStatus == 0) RegCloseKey(phkResult);
 
             DateTime regtime = DateTime.FromFileTime(lastWriteTime);
             // FromFileTime converts the registry FILETIME to local time, matching DateTime.Now.
@@ -2422,8 +2428,9 @@ namespace PsfTooling.UserControlComponents
             if (!isHklm) hkey = HKEY_CURRENT_USER;
 
             UIntPtr phkResult;
-            RegOpenKeyEx_DllImport(hkey, path, 0, KEY_QUERY_VALUE, out phkResult);
+            int openStatus = RegOpenKeyEx_DllImport(hkey, path, 0, KEY_QUERY_VALUE, out phkResult);
             bool result = true;
+            if (openStatus == 0) RegCloseKey(phkResult);
 
             return false;
         }
