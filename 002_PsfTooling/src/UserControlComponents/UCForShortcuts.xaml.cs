@@ -56,6 +56,11 @@ namespace PsfTooling.UserControlComponents
         /// </summary>
         public List<string> ShortcutNames = new List<string>(); // Keep it all
         public List<PsfShortcuts> PsfShortcutsList = new List<PsfShortcuts>();
+        /// <summary>
+        /// Last launcher number handed out. It only grows, so deleting a row never frees a number
+        /// that a listed entry still uses.
+        /// </summary>
+        private int LauncherNumber = 0;
 
         /// <summary>
         /// 60 minutes until Setup replaces it with config.SearchMinutes.
@@ -462,7 +467,8 @@ namespace PsfTooling.UserControlComponents
             DirectoryInfo BaseDirInfo = new DirectoryInfo(baseFolder);
 
             // Failing to list this folder's files leaves its own results empty, but its subfolders
-            // are still walked.
+            // are still walked. A folder whose subfolders cannot be listed, such as one the user
+            // may not read, is skipped, and the walk goes on with its siblings.
             try
             {
                 foreach (FileInfo file in BaseDirInfo.EnumerateFiles())
@@ -479,14 +485,18 @@ namespace PsfTooling.UserControlComponents
                 }
             }
             catch { }
-            foreach (DirectoryInfo nestedDI in BaseDirInfo.EnumerateDirectories())
+            try
             {
-                List<string> NestedResults = FindAllNewShortcuts(nestedDI.FullName, ts);
-                foreach (string s in NestedResults)
+                foreach (DirectoryInfo nestedDI in BaseDirInfo.EnumerateDirectories())
                 {
-                    Results.Add(s);
+                    List<string> NestedResults = FindAllNewShortcuts(nestedDI.FullName, ts);
+                    foreach (string s in NestedResults)
+                    {
+                        Results.Add(s);
+                    }
                 }
             }
+            catch { }
 
 
             return Results;
@@ -849,13 +859,11 @@ namespace PsfTooling.UserControlComponents
                                         else
                                             psf.Added.IconLocation = ultimateTarget;
 
-                                        // The launcher sits in the target's folder and is numbered
-                                        // from the list size before this entry is appended. With
-                                        // two entries listed, C:\App\app.exe gives
-                                        // C:\App\PsfLauncher3.exe. Removals shrink the count, so
-                                        // numbers follow the list as it stands, not a running
-                                        // counter.
-                                        psf.Added.TargetPath = ultimateTarget.Substring(0, ultimateTarget.LastIndexOf('\\') + 1) + @"PsfLauncher" + (PsfShortcutsList.Count + 1).ToString() + @".exe";
+                                        // The launcher sits in the target's folder and takes the
+                                        // next number of a running counter. With two launchers handed
+                                        // out, C:\App\app.exe gives C:\App\PsfLauncher3.exe, even
+                                        // after rows were deleted.
+                                        psf.Added.TargetPath = ultimateTarget.Substring(0, ultimateTarget.LastIndexOf('\\') + 1) + @"PsfLauncher" + (++LauncherNumber).ToString() + @".exe";
                                         psf.Added.WindowStyle = psf.Existing.WindowStyle;
                                         psf.Added.WorkingDirectory = ultWorkingDirectory;
 
@@ -957,7 +965,7 @@ namespace PsfTooling.UserControlComponents
                                         // Modify keeps the original FullName, so the same .lnk is
                                         // pointed at a numbered launcher in the target folder. The
                                         // number comes the same way as for a duplicate.
-                                        psf.Modified.TargetPath = ultimateTarget.Substring(0, ultimateTarget.LastIndexOf('\\') + 1) + @"PsfLauncher" + (PsfShortcutsList.Count + 1).ToString() + @".exe";
+                                        psf.Modified.TargetPath = ultimateTarget.Substring(0, ultimateTarget.LastIndexOf('\\') + 1) + @"PsfLauncher" + (++LauncherNumber).ToString() + @".exe";
                                         psf.Modified.WindowStyle = psf.Existing.WindowStyle;
                                         psf.Modified.WorkingDirectory = ultWorkingDirectory;
                                         if (InjectScripts.IsChecked == true)
@@ -1370,8 +1378,12 @@ namespace PsfTooling.UserControlComponents
         }
         private void InjectDynamicLibrary_Unchecked(object sender, RoutedEventArgs e)
         {
-            FRFConfig_Label.Visibility = Visibility.Collapsed;
-            FRFConfig.Visibility = Visibility.Collapsed;
+            // The file redirection panel stays shown while that fixup is still ticked.
+            if (InjectFileRedirection.IsChecked != true)
+            {
+                FRFConfig_Label.Visibility = Visibility.Collapsed;
+                FRFConfig.Visibility = Visibility.Collapsed;
+            }
         }
 
         private void InjectScripts_Checked(object sender, RoutedEventArgs e)
