@@ -376,11 +376,12 @@ namespace PsfTooling.UserControlComponents
 
         /// <summary>
         /// Handlers run even if the checkbox state did not change, which is why they must accept
-        /// null sender and e.
+        /// null sender and e. Trace follows its box, which file redirection or dynamic library may
+        /// already have cleared, so its handler does not clear file redirection in turn.
         /// </summary>
         private void UpdateOptionalUIs(Psf_Configs configs)
         {
-            if (configs.InjectTrace == true)
+            if (InjectTrace.IsChecked == true)
                 this.InjectTrace_Checked(null, null);
             else
                 this.InjectTrace_Unchecked(null, null);
