@@ -391,15 +391,14 @@ namespace PsfTooling
         }
 
         /// <summary>
-        /// Unlike IsEndScriptVisibility, this does not check Inject_StartScript, so it matches
-        /// IsScriptsVisibility.
+        /// Like IsEndScriptVisibility, shown only when a start script is injected.
         /// </summary>
         public Visibility IsStartScriptVisibility
         {
             get
             {
-                if ((Existing != null && Existing.InjectScripts == true) ||
-                    (Modified != null && Modified.InjectScripts == true)) return Visibility.Visible;
+                if ((Existing != null && Existing.InjectScripts == true && Existing.Inject_StartScript == true) ||
+                    (Modified != null && Modified.InjectScripts == true && Modified.Inject_StartScript == true)) return Visibility.Visible;
                 return Visibility.Collapsed;
             }
         }
