@@ -37,7 +37,7 @@ namespace PsfTooling
                             if (config.GetProcCount == 0)
                             {
                                 //  operation for launcher processes
-                                PsfJson.JConfig_Process config_process_1 = new PsfJson.JConfig_Process() { executable = @"^PsfLauncher.*" };
+                                PsfJson.JConfig_Process config_process_1 = new PsfJson.JConfig_Process() { executable = @"^PsfLaunch.*" };
                                 // The launcher entry is added before the ".*" entry. The ".*"
                                 // pattern would also match the launcher name, so this order is
                                 // what keeps the launcher entry from being covered by the

@@ -40,8 +40,8 @@ namespace PsfTooling
             // "C:\App\PsfLaunchFTA2.exe" when FtaType is "FTA" and index is 2. The caller must
             // vary index, or two verbs of the same type would share one launcher name and JSON id.
             FC = OT_Desktop + "\\PsfLaunch" + FtaType + index.ToString() + ".exe";
-            // Set before any decision is made, so the DoNothing path still leaves this value in
-            // place, and ReplaceUsingOld overwrites it only when a matching application is found.
+            // Set before any decision is made; DoNothing sets it back to the original command, and
+            // ReplaceUsingOld overwrites it only when a matching application is found.
             verb.ReplacementCommand = FC;
             // Stays absolute. Its full name becomes the applicationPath and its bare name the JSON
             // id.
@@ -139,6 +139,8 @@ namespace PsfTooling
 
                     Debug.WriteLine("PsfTooling: \tApplyConfigFTA: DoNothing: "
                         + Target.GetNameExt() + " " + verb.Arguments);
+                    // No launcher is added, so the verb keeps its original command.
+                    verb.ReplacementCommand = verb.Command;
 
                     break;
 
@@ -326,10 +328,11 @@ namespace PsfTooling
                         {
                             // Added before the catch-all, so a launcher process is never given the
                             // fixups that follow. This assumes entries are matched in the order
-                            // they were added.
+                            // they were added. The pattern covers both PsfLauncherN.exe and the
+                            // PsfLaunch + type + index launchers named above.
                             JConfig_Process psflaunch = new JConfig_Process()
                             {
-                                executable = "^PsfLauncher.*"
+                                executable = "^PsfLaunch.*"
                             };
                             config.AddProcess(psflaunch);
 

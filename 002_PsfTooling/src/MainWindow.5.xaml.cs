@@ -363,7 +363,7 @@ namespace PsfTooling
                                         // The launcher pattern is added before the ".*" entry, so
                                         // launcher processes match their own entry ahead of the
                                         // catch-all that carries the fix-ups.
-                                        JConfig_Process jpLauncher = new JConfig_Process { executable = "^PsfLauncher.*" };
+                                        JConfig_Process jpLauncher = new JConfig_Process { executable = "^PsfLaunch.*" };
                                         config.AddProcess(jpLauncher);
 
                                         PsfJson.JConfig_Process jp = new PsfJson.JConfig_Process { executable = ".*" };

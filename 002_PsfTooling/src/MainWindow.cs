@@ -41,7 +41,7 @@ namespace PsfTooling
             // "C:\Pkg\App\PsfLaunchX2.exe". Each verb needs its own index so that launchers do not
             // collide.
             string InPkgfolder_PsfLaunchRep = InPackageFolder + "\\PsfLaunch" + RepType + index.ToString()+".exe";
-            // This is set before any decision. DoNothing leaves this value in place, and
+            // This is set before any decision. DoNothing sets it back to the original command, and
             // ReplaceUsingOld overwrites it only when an existing application is found.
             verb.ReplacementCommand = InPkgfolder_PsfLaunchRep; // Always set replacemen even if we end up not using it, though, not monitor type.
 
@@ -117,6 +117,8 @@ namespace PsfTooling
             {
                 case VerbModification.DoNothing:
                     Debug.WriteLine("PsfTooling: \tApplyConfigProgID: DoNothing:" + verb.Name + " " + verb.CommandWithQuotesIfNeeded + " " + verb.Arguments);
+                    // No launcher is added, so the verb keeps its original command.
+                    verb.ReplacementCommand = verb.Command;
                     break;
 
                 case VerbModification.ReplaceUsingOld:
@@ -238,7 +240,7 @@ namespace PsfTooling
                             // The launcher's own process gets an entry with no fixups. It is added
                             // before the ".*" catch-all so that launcher processes match it rather
                             // than the catch-all.
-                            ProcessForPsfLauncher.executable = "^PsfLauncher.*";
+                            ProcessForPsfLauncher.executable = "^PsfLaunch.*";
                             config.AddProcess(ProcessForPsfLauncher);
 
                             JConfig_Process ProcessForEveryoneElse = new JConfig_Process();
