@@ -62,7 +62,7 @@ namespace PsfTooling
             Debug.WriteLine("PsfTooling: ExecutingAssemblyFolder=" + ExecutingAssemblyFolder);
             // Options must be read before anything below uses SearchMinutes or UseAdvancedMode.
             PsfToolingConfiguration.ReadOptions();
-            Debug.WriteLine("PsfTooling: Configured Search minutes=", PsfToolingConfiguration.SearchMinutes.ToString());
+            Debug.WriteLine("PsfTooling: Configured Search minutes=" + PsfToolingConfiguration.SearchMinutes.ToString());
             UC_ActionsInstance.ActionList = new List<Action>();
             UC_ActionsInstance.ActionsView.ItemsSource = UC_ActionsInstance.ActionList;
             UC_ActionsInstance.ViewJsonEventHandler += ViewJsonButton;
@@ -353,7 +353,9 @@ namespace PsfTooling
                     retval = retval.Substring(0, retval.LastIndexOf('.'));
                 }
             }
+            // Backslashes are escaped first, so the escapes added below stay single.
             retval = retval
+                .Replace("\\", "\\\\")
                 .Replace("+", "\\+")
                 .Replace("?", "\\?")
                 .Replace("(", "\\(")
@@ -363,7 +365,10 @@ namespace PsfTooling
                 .Replace(".", "\\.")
                 .Replace("^", "\\^")
                 .Replace("{", "\\{")
-                .Replace("}", "\\}");
+                .Replace("}", "\\}")
+                .Replace("[", "\\[")
+                .Replace("]", "\\]")
+                .Replace("|", "\\|");
             // The trailing $ makes the pattern match only at the end of the tested string.
             return retval + "$";
         }
