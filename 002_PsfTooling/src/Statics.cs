@@ -98,9 +98,12 @@ namespace PsfTooling
                 }
                 if (registryKey != null)
                 {
-                    // The key's default value. Any registry error gives "".
-                    string def = (string)registryKey.GetValue("");
-                    return def;
+                    using (registryKey)
+                    {
+                        // The key's default value. Any registry error gives "".
+                        string def = (string)registryKey.GetValue("");
+                        return def;
+                    }
                 }
             }
             catch { }
@@ -139,11 +142,12 @@ namespace PsfTooling
             string location = null;
             try
             {
-                RegistryKey ext_testKey = baseKey.OpenSubKey(@"Software\Classes\" + dotExt);
+                using RegistryKey ext_testKey = baseKey.OpenSubKey(@"Software\Classes\" + dotExt);
                 if (ext_testKey != null)
                 {
-                    // Value names are compared without regard to case. A DefaultIcon value on the
-                    // extension key wins before its ProgID is consulted.
+                    // Value names are compared without regard to case. A DefaultIcon value, or the
+                    // default value of a DefaultIcon subkey, on the extension key wins before its
+                    // ProgID is consulted.
                     foreach (string n in ext_testKey.GetValueNames())
                     {
                         if (n.ToLower().Equals("defaulticon")) // Exists or it doesn't, case insensitive.
@@ -151,12 +155,14 @@ namespace PsfTooling
                             return (String)ext_testKey.GetValue("DefaultIcon"); // whoops, we grab the icon, or we grab nothing, and the data is returned prior to looking at progids
                         }
                     }
+                    using RegistryKey ext_iconKey = ext_testKey.OpenSubKey("DefaultIcon");
+                    if (ext_iconKey != null && ext_iconKey.GetValue("") != null) return (String)ext_iconKey.GetValue("");
 
                     // The extension key's default value names its ProgID. If it is unset, the
                     // lookup below fails, the catch swallows it, and the result is null.
                     string ext_targetProgId = (string)ext_testKey.GetValue("");
                     // if extension mismatches with PID, we will see the USERCHOICE entry compare FileExt does not equal ProgId - but the others get ignored          
-                    RegistryKey pid_testKey = baseKey.OpenSubKey(@"Software\Classes\" + ext_targetProgId);
+                    using RegistryKey pid_testKey = baseKey.OpenSubKey(@"Software\Classes\" + ext_targetProgId);
                     if (pid_testKey != null)
                     {
                         foreach (string n in pid_testKey.GetValueNames())
@@ -166,6 +172,8 @@ namespace PsfTooling
                                 return (String)pid_testKey.GetValue("DefaultIcon");
                             }
                         }                           
+                        using RegistryKey pid_iconKey = pid_testKey.OpenSubKey("DefaultIcon");
+                        if (pid_iconKey != null) return (String)pid_iconKey.GetValue("");
                     }
                 }
             }
@@ -195,7 +203,7 @@ namespace PsfTooling
         {
             int startBegin = arguments.ToLower().IndexOf(@"c:\");
             int startEnd = arguments.ToLower().IndexOf(".ps1");
-            if (startBegin != -1 && startEnd != -1)
+            if (startBegin != -1 && startEnd > startBegin)
             {
                 return arguments.Substring(startBegin, startEnd - startBegin + 4);
             }
