@@ -12,16 +12,17 @@ namespace PsfTooling
         /// </summary>
         private void MenuItem_Run_PreScan(object sender, RoutedEventArgs e)
         {
-            // A failure in the scan or the write is swallowed with no message, and the completion
-            // box only appears when both calls succeed.
+            // A failure in the scan or the write is shown in an error box, and the completion box
+            // only appears when both calls succeed.
             try
             {
                 this.UC_EverythingInstance.Run_PreScanInUIE();
                 this.UC_EverythingInstance.Write_PreScan();
                 _ = MessageBox.Show("Pre-scan is complete. Shut down PsfTooling and take your VM snapshot.", "PsfTooling");
             }
-            catch
+            catch (System.Exception eX)
             {
+                System.Windows.MessageBox.Show(eX.Message, "Error in PreScan", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
@@ -126,7 +127,7 @@ namespace PsfTooling
 
             this.UC_EverythingInstance.ViewRefresh();
             // Runs ImplementFixes with true here and with false from Button_Click_ExecuteActions.
-            // Any exception is swallowed without a message, and the action overlay is still shown.
+            // Any exception is shown in an error box, and the action overlay is still shown.
             try
             {
                 System.Diagnostics.Debug.WriteLine("PsfTooling:       ImplementFixes");
@@ -134,7 +135,7 @@ namespace PsfTooling
             }
             catch (System.Exception eX)
             {
-                _ = eX.Message;
+                System.Windows.MessageBox.Show(eX.Message, "Error in ImplementFixes", MessageBoxButton.OK, MessageBoxImage.Error);
             }
 
             this.HideOverlays();
@@ -148,15 +149,23 @@ namespace PsfTooling
         }
 
         /// <summary>
-        /// Has no try block, so an exception from ImplementFixes skips the overlay and leaves the
-        /// button disabled and the wait cursor set.
+        /// An exception from ImplementFixes is shown in an error box; the overlay is still shown and
+        /// the button and cursor are restored.
         /// </summary>
         private void Button_Click_ExecuteActions(object sender, RoutedEventArgs e)
         {
             System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
             (sender as System.Windows.Controls.Button).IsEnabled = false;
             System.Diagnostics.Debug.WriteLine("PsfTooling: Start ExecuteActions");
-            this.ImplementFixes(false);
+            try
+            {
+                this.ImplementFixes(false);
+            }
+            catch (System.Exception eX)
+            {
+                System.Windows.MessageBox.Show(eX.Message, "Error in ImplementFixes", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+
             this.HideOverlays();
             this.UC_ActionOverlay.Visibility = Visibility.Visible;
             System.Diagnostics.Debug.WriteLine("PsfTooling: End ExecuteActions");
