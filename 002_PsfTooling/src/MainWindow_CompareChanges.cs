@@ -40,9 +40,9 @@ namespace PsfTooling
                 // two-character precondition, and an empty TargetPath throws.
                 if (TargetPath[1] == ':')
                 {
-                    // The drive letters are compared as exact characters, so "c:" and "C:" count
-                    // as different drives and the script path comes back unchanged.
-                    if (!TargetPath[0].Equals(ScriptPath[0]))
+                    // The drive letters are compared without regard to case, so "c:" and "C:"
+                    // count as the same drive.
+                    if (!char.ToUpperInvariant(TargetPath[0]).Equals(char.ToUpperInvariant(ScriptPath[0])))
                         return ScriptPath;
                 }
             }
@@ -176,17 +176,22 @@ namespace PsfTooling
 
         private void MenuItem_File_Save(object sender, RoutedEventArgs e)
 		{
-            // With no file name yet, Save falls through to Save As. If that dialog is cancelled,
-            // the overlays are still hidden and ChangesInProgress is still cleared here.
+            // With no file name yet, Save falls through to Save As, which hides the overlays and
+            // clears ChangesInProgress only when a file is chosen.
             if (EditedJsonConfigFilename == null)
             {
                 MenuItem_File_SaveAs( sender,  e);
+                return;
             }
             else
             {
                 // After a save, the config, the editor text and the file name are cleared, so the
-                // next save with nothing loaded writes nothing.
-                config?.WriteFile(EditedJsonConfigFilename, UC_JsonConfigInstance.jcfile.Text);
+                // next save with nothing loaded writes nothing. A failed write keeps them all.
+                if (config != null && !config.WriteFile(EditedJsonConfigFilename, UC_JsonConfigInstance.jcfile.Text))
+                {
+                    MessageBox.Show("Unable to write " + EditedJsonConfigFilename, "PsfTooling", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 UC_JsonConfigInstance.jcfile.Text = "";
                 config = null;
                 EditedJsonConfigFilename = null;
@@ -205,7 +210,11 @@ namespace PsfTooling
             if (dlg.ShowDialog() == true)
             {
                 string fn = dlg.FileName;
-                config?.WriteFile(fn, UC_JsonConfigInstance.jcfile.Text);
+                if (config != null && !config.WriteFile(fn, UC_JsonConfigInstance.jcfile.Text))
+                {
+                    MessageBox.Show("Unable to write " + fn, "PsfTooling", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 config = null;
                 UC_JsonConfigInstance.jcfile.Text = "";
                 EditedJsonConfigFilename = null;
@@ -660,7 +669,7 @@ namespace PsfTooling
                                 try
                                 {
                                     // root
-                                    RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\"  + fta.DottedExt +@"\Shell\" + ver.Name + @"\command", true);
+                                    using RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\"  + fta.DottedExt +@"\Shell\" + ver.Name + @"\command", true);
                                     if (subkey != null)
                                     {
                                         try
@@ -755,7 +764,7 @@ namespace PsfTooling
                                         try
                                         {
                                             // affects root configurations
-                                            RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command", true);
+                                            using RegistryKey subkey = regkey.OpenSubKey(@"Software\Classes\" + pref.Name + @"\Shell\" + ver.Name + @"\command", true);
                                             if (subkey != null)
                                             {
                                                 try
