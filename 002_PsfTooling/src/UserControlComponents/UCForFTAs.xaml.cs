@@ -592,6 +592,7 @@ namespace PsfTooling.UserControlComponents
                                         Microsoft.Win32.RegistryKey subKey = key.OpenSubKey(File);
                                         if (subKey != null)
                                         {
+                                            subKey.Close();
                                         }
                                     }
                                 }
@@ -839,9 +840,12 @@ namespace PsfTooling.UserControlComponents
                                     }
                                 }
                             }
+                            commandKey.Close();
                         }
+                        verbKey.Close();
                     }
                 }
+                shellKey.Close();
                 // Returns null when there is no shell key or no verb command points at a packaged
                 // path. Callers therefore list only ProgIDs that launch the app.
                 if (modified)
@@ -921,7 +925,9 @@ namespace PsfTooling.UserControlComponents
                                     }
                                 }
                             }
+                            commandKey.Close();
                         }
+                        verbKey.Close();
                     }
                 }
             }
@@ -991,6 +997,7 @@ namespace PsfTooling.UserControlComponents
                                                 }
                                                 Psf_RegisteredApplicationFTAList.Add(registeredApplicationFTA);
                                             }
+                                            pathAssociation.Close();
                                         }
                                     }
                                     catch
@@ -1000,6 +1007,7 @@ namespace PsfTooling.UserControlComponents
                             }
                             else
                                 Debug.WriteLine("old RegisteredApplication FileAssociation:" + sCapabilitiesPath + " / " + targetPath);
+                            FileAssociationsKey.Close();
 
                         }
                         // URL associations get their own write-time test and are checked even when
@@ -1028,6 +1036,7 @@ namespace PsfTooling.UserControlComponents
                                                 Psf_RegisteredApplicationURL psf_RegisteredApplicationURL = new Psf_RegisteredApplicationURL(urlAssociation, value, isHklm);
                                                 Psf_RegisteredApplicationURLsList.Add(psf_RegisteredApplicationURL);
                                             }
+                                            progIdWithCommandKey.Close();
                                         }
                                     }
                                     catch (Exception e)
@@ -1036,7 +1045,9 @@ namespace PsfTooling.UserControlComponents
                                     }
                                 }
                             }
+                            URLAssociationsKey.Close();
                         }
+                        Capabilities.Close();
                     }
                     else
                         Debug.WriteLine("PsfTooling: ProcessRegisteredApplicationsKey4New: Capabilities==null");
@@ -1046,6 +1057,7 @@ namespace PsfTooling.UserControlComponents
                     Debug.WriteLine("ProcessRegisteredApplicationKey4New main exception: " + e.Message);
                 }
             }
+            capabilitiesKey?.Close();
             Debug.WriteLine("PsfTooling: End UCforFTAs ProcessRegisteredApplicationsKey4New isHklm=" + isHklm.ToString());
         }
 
