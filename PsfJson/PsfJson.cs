@@ -10,7 +10,7 @@ namespace PsfJson
         public JConfig jconfig;
         private string origfile;
         private string currfile;
-        public PsfJsonVersion JasonVersion;
+        public PsfJsonVersion JsonVersion;
         public ReadErrorInfo readErrorInfo = null;
         public string OrigFile
         {
@@ -31,12 +31,12 @@ namespace PsfJson
         }
         public PsfJson()
         {
-            JasonVersion = PsfJsonVersion.Latest;
+            JsonVersion = PsfJsonVersion.Latest;
             AddFrame();
         }
         public PsfJson(PsfJsonVersion version)
         {
-            JasonVersion = version;
+            JsonVersion = version;
             AddFrame();
         }
         public bool? SetEnableReportError { set { jconfig.enableReportError = value; } }
