@@ -299,7 +299,7 @@ namespace PsfJson
         {
             // The reader is on the StartObject of one application. Properties with the wrong token
             // type are skipped without an error, and the field keeps its default.
-            JConfig_Application Applications = new JConfig_Application(null);
+            JConfig_Application application = new JConfig_Application(null);
             while (reader.Read())
             {
                 switch (reader.TokenType)
@@ -313,7 +313,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.id = (reader.Value as string);
+                                            application.id = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -322,11 +322,11 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.Boolean)
                                         {
-                                            Applications.waitForDebugger = Convert.ToBoolean(reader.Value);
+                                            application.waitForDebugger = Convert.ToBoolean(reader.Value);
                                         }
                                         else if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.waitForDebugger = Convert.ToBoolean(reader.Value as string);
+                                            application.waitForDebugger = Convert.ToBoolean(reader.Value as string);
                                         }
                                         break;
                                     }
@@ -335,7 +335,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.executable = (reader.Value as string);
+                                            application.executable = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -344,7 +344,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.arguments = (reader.Value as string);
+                                            application.arguments = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -353,7 +353,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.workingdirectory = (reader.Value as string);
+                                            application.workingdirectory = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -362,11 +362,11 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.Boolean)
                                         {
-                                            Applications.stopOnScriptError = Convert.ToBoolean(reader.Value);
+                                            application.stopOnScriptError = Convert.ToBoolean(reader.Value);
                                         }
                                         else if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.stopOnScriptError = Convert.ToBoolean(reader.Value as string);
+                                            application.stopOnScriptError = Convert.ToBoolean(reader.Value as string);
                                         }
                                         break;
                                     }
@@ -375,7 +375,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.String)
                                         {
-                                            Applications.scriptExecutionMode = (reader.Value as string);
+                                            application.scriptExecutionMode = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -386,7 +386,7 @@ namespace PsfJson
                                         {
                                             // ReadMonitor is entered on the StartObject, which its
                                             // loop ignores before reading properties.
-                                            Applications.monitor = ReadMonitor(reader);
+                                            application.monitor = ReadMonitor(reader);
                                         }
                                         break;
                                     }
@@ -395,7 +395,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.StartObject)
                                         {
-                                            Applications.startScript = ReadStartScript(reader);
+                                            application.startScript = ReadStartScript(reader);
                                         }
                                         break;
                                     }
@@ -404,7 +404,7 @@ namespace PsfJson
                                         reader.Read();
                                         if (reader.TokenType == JsonToken.StartObject)
                                         {
-                                            Applications.endScript = ReadEndScript(reader);
+                                            application.endScript = ReadEndScript(reader);
                                         }
                                         break;
                                     }
@@ -421,7 +421,7 @@ namespace PsfJson
                         }
                     case JsonToken.EndObject:
                         {
-                            return Applications;
+                            return application;
                         }
                     default:
                         {
@@ -433,7 +433,7 @@ namespace PsfJson
                         }
                 }
             }
-            return Applications;
+            return application;
         }
         /// <summary>
         /// The loop returns at the first EndObject. Since the monitor has no nested objects, that
