@@ -892,7 +892,7 @@ namespace PsfJson
         /// </summary>
         private JConfigFixup ReadFixup(JsonTextReader reader)
         {
-            JConfigFixup fixups = new JConfigFixup();
+            JConfigFixup fixup = new JConfigFixup();
             while (reader.Read())
             {
                 switch (reader.TokenType)
@@ -905,7 +905,7 @@ namespace PsfJson
                                     {
                                         reader.Read();
                                         {
-                                            fixups.dll = (reader.Value as string);
+                                            fixup.dll = (reader.Value as string);
                                         }
                                         break;
                                     }
@@ -918,35 +918,35 @@ namespace PsfJson
                                         // WaitForDebugger dll never gets a config object built.
                                         // A config that is not read is skipped whole, so the
                                         // reader stays on this fixup.
-                                        if (fixups.dll != null && fixups.dll.ToUpper().Contains("WAITFORDEBUGGER")) { reader.Skip(); break; }
+                                        if (fixup.dll != null && fixup.dll.ToUpper().Contains("WAITFORDEBUGGER")) { reader.Skip(); break; }
                                         // Matching is a case-insensitive substring test, so
                                         // "TraceFixup64.dll" selects the trace reader. The first
                                         // branch that matches wins, so the order of these tests
                                         // decides a dll name that contains more than one keyword.
-                                        if (fixups.dll != null && fixups.dll.ToUpper().Contains("TRACEFIXUP"))
+                                        if (fixup.dll != null && fixup.dll.ToUpper().Contains("TRACEFIXUP"))
                                         {
-                                            fixups.config = new JConfig_FixupConfig();
-                                            fixups.config.trace = ReadConfigTrace(reader);
+                                            fixup.config = new JConfig_FixupConfig();
+                                            fixup.config.trace = ReadConfigTrace(reader);
                                         }
-                                        else if (fixups.dll != null && fixups.dll.ToUpper().Contains("FILEREDIRECTIONFIXUP"))
+                                        else if (fixup.dll != null && fixup.dll.ToUpper().Contains("FILEREDIRECTIONFIXUP"))
                                         {
-                                            fixups.config = new JConfig_FixupConfig();
-                                            fixups.config.frf = ReadConfigFileRedirection(reader);
+                                            fixup.config = new JConfig_FixupConfig();
+                                            fixup.config.frf = ReadConfigFileRedirection(reader);
                                         }
-                                        else if (fixups.dll != null && fixups.dll.ToUpper().Contains("DYNAMICLIBRARYFIXUP"))
+                                        else if (fixup.dll != null && fixup.dll.ToUpper().Contains("DYNAMICLIBRARYFIXUP"))
                                         {
-                                            fixups.config = new JConfig_FixupConfig();
-                                            fixups.config.dynlib = ReadConfigDynamicLibrary(reader);
+                                            fixup.config = new JConfig_FixupConfig();
+                                            fixup.config.dynlib = ReadConfigDynamicLibrary(reader);
                                         }
-                                        else if (fixups.dll != null && fixups.dll.ToUpper().Contains("REGLEGACYFIXUPS"))
+                                        else if (fixup.dll != null && fixup.dll.ToUpper().Contains("REGLEGACYFIXUPS"))
                                         {
-                                            fixups.config = new JConfig_FixupConfig();
-                                            fixups.config.reglegacy = ReadConfigRegLegacy(reader);
+                                            fixup.config = new JConfig_FixupConfig();
+                                            fixup.config.reglegacy = ReadConfigRegLegacy(reader);
                                         }
-                                        else if (fixups.dll != null && fixups.dll.ToUpper().Contains("ENVVARFIXUP"))
+                                        else if (fixup.dll != null && fixup.dll.ToUpper().Contains("ENVVARFIXUP"))
                                         {
-                                            fixups.config = new JConfig_FixupConfig();
-                                            fixups.config.envvar = ReadConfigEnvVar(reader);
+                                            fixup.config = new JConfig_FixupConfig();
+                                            fixup.config.envvar = ReadConfigEnvVar(reader);
                                         }
                                         else
                                         {
@@ -971,7 +971,7 @@ namespace PsfJson
                         }
                     case JsonToken.EndObject:
                         {
-                            return fixups;
+                            return fixup;
                         }
                     default:
                         {
@@ -983,7 +983,7 @@ namespace PsfJson
                         }
                 }
             }
-            return fixups;
+            return fixup;
         }
         /// <summary>
         /// Entered on the "config" property name. The following StartObject is ignored, and the
