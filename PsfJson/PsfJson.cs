@@ -274,8 +274,7 @@ namespace PsfJson
                                 // Each element is read by ReadApplication up to and including its
                                 // EndObject, so the loop resumes at the next element or at
                                 // EndArray.
-                                JConfig_Application apps = ReadApplication(reader);
-                                listsApps.Add(apps);
+                                listsApps.Add(ReadApplication(reader));
                                 break;
                             }
                         case JsonToken.EndArray:
@@ -777,8 +776,7 @@ namespace PsfJson
                     {
                         case JsonToken.StartObject:
                             {
-                                JConfig_Process processes = ReadProcess(reader);
-                                resultprocesses.Add(processes);
+                                resultprocesses.Add(ReadProcess(reader));
                                 break;
                             }
                         case JsonToken.EndArray:
@@ -866,8 +864,7 @@ namespace PsfJson
                 {
                     case JsonToken.StartObject:
                         {
-                            JConfigFixup fixupss = ReadFixup(reader);
-                            listsfixups.Add(fixupss);
+                            listsfixups.Add(ReadFixup(reader));
                             break;
                         }
                     case JsonToken.EndArray:
