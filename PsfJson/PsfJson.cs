@@ -1274,7 +1274,7 @@ namespace PsfJson
             return breakon;
         }
         /// <summary>
-        /// Returns null when the config has no "redirectedPaths" property. The writer at 2635 then
+        /// Returns null when the config has no "redirectedPaths" property. The writer then
         /// writes an empty redirectedPaths object.
         /// </summary>
         private JConfig_FixupConfig_RedirectedPaths ReadConfigFileRedirection(JsonTextReader reader)
@@ -2404,7 +2404,7 @@ namespace PsfJson
                     }
             }
             // An entry is only kept when a value was read. Entries with just a name are returned
-            // as null, and the caller at 2176 drops nulls.
+            // as null, and the caller drops nulls.
             if (verfixup.VariableValue != null)
             {
                 return verfixup;
@@ -2719,7 +2719,7 @@ namespace PsfJson
                     writer.WriteStartArray();
                     // WaitForDebugger fixups are written in a first pass with only their dll, so
                     // they come before all other fixups and their config is dropped. The second
-                    // pass at 2570 writes everything else in list order. A fixup without a dll is
+                    // pass writes everything else in list order. A fixup without a dll is
                     // written in the second pass as an empty object, and one without a config
                     // with its dll alone.
                     foreach (JConfigFixup fixup in process.fixups)
