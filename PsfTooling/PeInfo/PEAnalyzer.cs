@@ -111,7 +111,7 @@ namespace PsfTooling.PeInfo
                 this.Characteristics = BitConverter.ToUInt16(buffer, offset);
                 offset += 2;
 
-                if ((Characteristics & 0x0002) != 0)
+                if ((Characteristics & (ushort)IMAGE_CHARACTERISTICS.EXECUTABLE_IMAGE) != 0)
                 {
                     //File is executable or dll
                     HasValidImage = true;
