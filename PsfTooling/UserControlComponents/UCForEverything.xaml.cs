@@ -2677,9 +2677,9 @@ namespace PsfTooling.UserControlComponents
         /// <summary>
         /// Each call adds one row to the results grid.
         /// </summary>
-        void PostResult( EverythingTypes type, String part1, int num, bool isError, bool alwaysView, string notes)
+        void PostResult( EverythingTypes type, String category, int num, bool isError, bool alwaysView, string notes)
         {
-            EverythingResults item = new EverythingResults(type,part1, num, isError, alwaysView, notes);
+            EverythingResults item = new EverythingResults(type,category, num, isError, alwaysView, notes);
             // Rows appear in the order PostResult is called.
             EverythingResults.Add(item);
         }
