@@ -1086,8 +1086,8 @@ namespace PsfTooling.UserControlComponents
 
             try
             {
-                DirectoryInfo diCommonPrograms = new DirectoryInfo(baseFolder);
-                ShortCutsList = FindAllNewShortcutsViaDI(diCommonPrograms, ts);
+                DirectoryInfo diBaseFolder = new DirectoryInfo(baseFolder);
+                ShortCutsList = FindAllNewShortcutsViaDI(diBaseFolder, ts);
             }
             catch (Exception Ex)
             {
