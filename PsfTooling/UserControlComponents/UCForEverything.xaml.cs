@@ -1063,8 +1063,8 @@ namespace PsfTooling.UserControlComponents
             {
                 ret.Add(ShortCut);
             }
-            List<string> DesktopShortCutsList2 = FindAllNewShortcuts(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), tsInterval);
-            foreach (var ShortCut in DesktopShortCutsList2)
+            List<string> CommonDesktopShortCutsList = FindAllNewShortcuts(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), tsInterval);
+            foreach (var ShortCut in CommonDesktopShortCutsList)
             {
                 ret.Add(ShortCut);
             }
