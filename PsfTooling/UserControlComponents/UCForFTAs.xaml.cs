@@ -943,9 +943,9 @@ namespace PsfTooling.UserControlComponents
         {
             Debug.WriteLine("PsfTooling: Start UCforFTAs ProcessRegisteredApplicationsKey4New isHklm=" + isHklm.ToString());
 
-            Microsoft.Win32.RegistryKey capabilitiesKey = key.OpenSubKey("Software\\RegisteredApplications");
+            Microsoft.Win32.RegistryKey registeredApplicationsKey = key.OpenSubKey("Software\\RegisteredApplications");
             // A missing RegisteredApplications key gives an empty loop instead of an exception.
-            foreach (string name in capabilitiesKey?.GetValueNames() ?? new string[0])
+            foreach (string name in registeredApplicationsKey?.GetValueNames() ?? new string[0])
             {
                 // the values of registered applications are either a relative path to a subkey or an absolute path to a capabilities key.
                 Debug.WriteLine("PsfTooling: ProcessRegisteredApplicationsKey4New: Process " + name);
@@ -953,7 +953,7 @@ namespace PsfTooling.UserControlComponents
                 {
                     // A non-string value gives null. OpenSubKey(null) then throws, and the outer
                     // catch logs it before moving to the next application.
-                    string sCapabilitiesPath = capabilitiesKey.GetValue(name) as string;
+                    string sCapabilitiesPath = registeredApplicationsKey.GetValue(name) as string;
                     Microsoft.Win32.RegistryKey Capabilities = key.OpenSubKey(sCapabilitiesPath);
                     if (Capabilities != null)
                     {
@@ -1057,7 +1057,7 @@ namespace PsfTooling.UserControlComponents
                     Debug.WriteLine("ProcessRegisteredApplicationKey4New main exception: " + e.Message);
                 }
             }
-            capabilitiesKey?.Close();
+            registeredApplicationsKey?.Close();
             Debug.WriteLine("PsfTooling: End UCforFTAs ProcessRegisteredApplicationsKey4New isHklm=" + isHklm.ToString());
         }
 
