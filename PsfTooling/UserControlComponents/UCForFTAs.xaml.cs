@@ -1201,16 +1201,16 @@ namespace PsfTooling.UserControlComponents
         private bool IsProgIdListedInFta(bool isHklm, string ftaname, string ftaprogid)
         {
             bool ret = false;
-            Microsoft.Win32.RegistryKey localMachine;
+            Microsoft.Win32.RegistryKey baseKey;
             if (isHklm)
-                localMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
+                baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
             else
-                localMachine = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
+                baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.CurrentUser, Microsoft.Win32.RegistryView.Registry64);
             try
             {
                 // ExecuteKey rights open the key read-only. A missing extension key gives null,
                 // and the method returns false.
-                Microsoft.Win32.RegistryKey ftaKey = localMachine.OpenSubKey(@"Software\Classes\" + ftaname, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
+                Microsoft.Win32.RegistryKey ftaKey = baseKey.OpenSubKey(@"Software\Classes\" + ftaname, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree, RegistryRights.ExecuteKey);
                 if (ftaKey != null)
                 {
                     // The "" fallback makes a missing default value compare unequal instead of
