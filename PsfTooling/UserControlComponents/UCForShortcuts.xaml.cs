@@ -565,8 +565,7 @@ namespace PsfTooling.UserControlComponents
 
                                 psf.Removed = new PsfShortcut();
 
-                                var workingDirectory = shell.CreateShortcut(s);
-                                IWshRuntimeLibrary.IWshShortcut var = (IWshRuntimeLibrary.IWshShortcut)workingDirectory;
+                                IWshRuntimeLibrary.IWshShortcut var = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(s);
                                 psf.Removed.Arguments = var.Arguments;
                                 psf.Removed.Description = var.Description;
                                 psf.Removed.FullName = s;
@@ -759,8 +758,7 @@ namespace PsfTooling.UserControlComponents
 
                                 // A second read of the same .lnk fills Existing, the baseline that
                                 // Modified or Added is built from.
-                                var shortcut = shell.CreateShortcut(s);
-                                IWshRuntimeLibrary.IWshShortcut va = (IWshRuntimeLibrary.IWshShortcut)shortcut;
+                                IWshRuntimeLibrary.IWshShortcut va = (IWshRuntimeLibrary.IWshShortcut)shell.CreateShortcut(s);
                                 psf.Existing.Arguments = va.Arguments;
                                 psf.Existing.Description = va.Description;
                                 psf.Existing.FullName = s;
