@@ -1231,8 +1231,8 @@ namespace PsfTooling.UserControlComponents
         /// </summary>
         public void ViewRefresh()
         {
-            var solutionsCollection = CollectionViewSource.GetDefaultView(PsfShortcutsList);
-            if (solutionsCollection != null) solutionsCollection.Refresh();
+            var shortcutsCollection = CollectionViewSource.GetDefaultView(PsfShortcutsList);
+            if (shortcutsCollection != null) shortcutsCollection.Refresh();
         }
 
         /// <summary>
