@@ -338,10 +338,9 @@ namespace PsfTooling
                                     // Package DLL use is always forced on before the DLL list is
                                     // filled.
                                     config_process_2_fixup_4.config.dynlib.forcePackageDllUse = true;
-                                    PsfJson.JConfig_FixupConfig_DynamicLibraries Dd4 = config_process_2_fixup_4.config.dynlib;
                                     // The boolean passed here is derived from UseVFSRef, which is
                                     // nullable, so null counts as false.
-                                    AddDllsToDynlib(Dd4, Exe.PsfConfigs.UseVFSRef == true);
+                                    AddDllsToDynlib(config_process_2_fixup_4.config.dynlib, Exe.PsfConfigs.UseVFSRef == true);
                                     config_process_2.fixups.Add(config_process_2_fixup_4);
 
                                 } // DynamicLibraryFixup False
