@@ -30,16 +30,16 @@ namespace PsfTooling
             string? PVAD2 = PVAD.Text;
             if (PVAD2 == null || PVAD2.Length == 0)
                 PVAD2 = System.Environment.GetFolderPath(System.Environment.SpecialFolder.System);
-            string OT, OT_Desktop;
+            string OT, OT_Folder;
             OT = DropExternalQuotes(verb.Command);
             // Assumes the unquoted command holds at least one backslash. With none, LastIndexOf
             // returns -1 and Substring throws.
-            OT_Desktop = OT.Substring(0, OT.LastIndexOf('\\'));
+            OT_Folder = OT.Substring(0, OT.LastIndexOf('\\'));
             string FC;
             // The launcher sits beside the target executable, for example
             // "C:\App\PsfLaunchFTA2.exe" when FtaType is "FTA" and index is 2. The caller must
             // vary index, or two verbs of the same type would share one launcher name and JSON id.
-            FC = OT_Desktop + "\\PsfLaunch" + FtaType + index.ToString() + ".exe";
+            FC = OT_Folder + "\\PsfLaunch" + FtaType + index.ToString() + ".exe";
             // Set before any decision is made; DoNothing sets it back to the original command, and
             // ReplaceUsingOld overwrites it only when a matching application is found.
             verb.ReplacementCommand = FC;
@@ -55,7 +55,7 @@ namespace PsfTooling
             cFileName Target = new cFileName(OT);
             if (item.PsfConfigs.UseVFSRef == false) Target.ConvertToRelative(PVAD2);
             else Target.ConvertToVFS();
-            cFileName WorkingDirectory = new cFileName(OT_Desktop);
+            cFileName WorkingDirectory = new cFileName(OT_Folder);
             if (item.PsfConfigs.UseVFSRef == false) WorkingDirectory.ConvertToRelative(PVAD2);
             else WorkingDirectory.ConvertToVFS();
             // The process lookup runs against a regex-safe form of the file name, presumably
