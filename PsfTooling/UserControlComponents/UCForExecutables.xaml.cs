@@ -549,7 +549,7 @@ namespace PsfTooling.UserControlComponents
                         // of the file counts as recent.
                         DateTime moddate = File.GetLastAccessTime(filename);
                         // Note that value is in 100-nanosecond intervals
-                        TimeSpan minsAgo = new TimeSpan(SearchMinutes * 10000000L * 60);
+                        TimeSpan minsAgo = new TimeSpan(SearchMinutes * TimeSpan.TicksPerMinute);
                         // A file qualifies only if its access time falls within the last
                         // SearchMinutes. With SearchMinutes of zero, only an access time later
                         // than now would pass.
