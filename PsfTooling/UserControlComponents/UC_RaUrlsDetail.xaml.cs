@@ -55,7 +55,7 @@ namespace PsfTooling.UserControlComponents
             // inside the button.
             Button btn = sender as Button;
 
-            // find the lvi and get the psf_file
+            // find the lvi and get the selectedRaUrl
             ListViewItem lvi = GetAncestorByType(e.OriginalSource as DependencyObject, typeof(ListViewItem)) as ListViewItem;
             // Null when the click did not come from inside a ListViewItem, in which case nothing
             // is selected or removed.
@@ -64,24 +64,24 @@ namespace PsfTooling.UserControlComponents
 
                 // select by index via container
                 Psf_RegisteredApplicationURLsView.SelectedIndex = Psf_RegisteredApplicationURLsView.ItemContainerGenerator.IndexFromContainer(lvi);
-                // get the psf_file via container
-                Psf_RegisteredApplicationURL psf_file = Psf_RegisteredApplicationURLsView.ItemContainerGenerator.ItemFromContainer(lvi) as Psf_RegisteredApplicationURL;
+                // get the selectedRaUrl via container
+                Psf_RegisteredApplicationURL selectedRaUrl = Psf_RegisteredApplicationURLsView.ItemContainerGenerator.ItemFromContainer(lvi) as Psf_RegisteredApplicationURL;
                 // Null when the row's item is not a Psf_RegisteredApplicationURL, for example a
                 // placeholder container.
-                if (psf_file != null)
+                if (selectedRaUrl != null)
                 {
                     // remove from list
                     bool removed = false;
                     // Matches by reference, not by value, so only the exact object shown in the
                     // row counts; the first match decides.
-                    foreach (Psf_RegisteredApplicationURL file in Psf_RegisteredApplicationURLsList)
+                    foreach (Psf_RegisteredApplicationURL raUrl in Psf_RegisteredApplicationURLsList)
                     {
-                        if (psf_file == file)
+                        if (selectedRaUrl == raUrl)
                         {
                             // Items already turned into configuration actions must stay, since
                             // removing them would leave the action list pointing at a URL no
                             // longer shown.
-                            if (file.IsProcessedIntoActionList == false)
+                            if (raUrl.IsProcessedIntoActionList == false)
                             {
                                 removed = true;
                                 break;
@@ -100,7 +100,7 @@ namespace PsfTooling.UserControlComponents
                     {
                         // Removal happens after the loop ends; removing inside the foreach would
                         // invalidate the enumerator and throw.
-                        Psf_RegisteredApplicationURLsList.Remove(psf_file);
+                        Psf_RegisteredApplicationURLsList.Remove(selectedRaUrl);
                         // refresh listview
                         ViewRefresh();
                     }
