@@ -63,38 +63,38 @@ namespace PsfTooling.PeInfo
 		{
 			try
 			{
-				PEAnalyzer PEcoff_headercs = new PEAnalyzer(PathName);
-				if (PEcoff_headercs.ImageDosHeader.HeaderValidated == true)
+				PEAnalyzer analyzer = new PEAnalyzer(PathName);
+				if (analyzer.ImageDosHeader.HeaderValidated == true)
 				{
-					if (PEcoff_headercs.PESignatureVerified == true)
+					if (analyzer.PESignatureVerified == true)
 					{
-						this.machineType = PEcoff_headercs.pecoff_header.machine;
-						switch (PEcoff_headercs.pecoff_header.machine)
+						this.machineType = analyzer.pecoff_header.machine;
+						switch (analyzer.pecoff_header.machine)
 						{
 							case (ushort)IMAGE_MACHINETYPES.I386:
 							{
 								// Intel I386, Intel i486(SX),Intel i586(SX and DX), Intel PRO / 200
 								// https://en.wikipedia.org/wiki/Portable_Executable#cite_ref-11
 
-								if (PEcoff_headercs.pecoff_header.Cor20 != null)
+								if (analyzer.pecoff_header.Cor20 != null)
 								{   // MANAGED CODE
 									this.isDotNet = true;
 									// Prefer32bit records either flag, but only 32BITREQUIRED
 									// forces x86 below, so an AnyCPU image with 32BITPREFERRED
 									// reports AnyCPU plus prefer32bit.
-									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0
+									if ((analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0
 										||
-										(PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITPREFERRED) != 0)
+										(analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITPREFERRED) != 0)
 									{
 										this.bitwin.prefer32bit = true;
 									}
 
-									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0)
+									if ((analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0)
 									{   // https://docs.microsoft.com/en-us/dotnet/standard/native-interop/cross-platform
 										this.bitwin.exebittype = ExeBitType.x86;
 									}
 									else
-									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_ILONLY) != 0)
+									if ((analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_ILONLY) != 0)
 									{
 										// https://docs.microsoft.com/en-us/dotnet/framework/tools/corflags-exe-corflags-conversion-tool
 										this.bitwin.exebittype = ExeBitType.AnyCPU;
@@ -130,18 +130,18 @@ namespace PsfTooling.PeInfo
 							{
 								// AMD/Intel x64
 
-								if (PEcoff_headercs.pecoff_header.Cor20 != null)
+								if (analyzer.pecoff_header.Cor20 != null)
 								{   // MANAGED CODE
 									// In a 64-bit header, managed code without 32BITREQUIRED is
 									// x64-only, with or without ILONLY.
 									this.isDotNet = true;
 
-									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0)
+									if ((analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_32BITREQUIRED) != 0)
 									{
 										this.bitwin.exebittype = ExeBitType.x86;
 									}
 									else
-									if ((PEcoff_headercs.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_ILONLY)
+									if ((analyzer.pecoff_header.Cor20.Flags & (uint)COR20HEADER_FLAGS.COMIMAGE_FLAGS_ILONLY)
 										!= 0)
 									{
 										this.bitwin.exebittype = ExeBitType.x64;
@@ -171,9 +171,9 @@ namespace PsfTooling.PeInfo
 						// Only one optional header form is expected to be set; the PE32 one is
 						// checked first. Subsystems outside these three leave exewintype
 						// unchanged.
-						if (PEcoff_headercs.pecoff_header.OH_Wnotplus != null)
+						if (analyzer.pecoff_header.OH_Wnotplus != null)
 						{
-							switch (PEcoff_headercs.pecoff_header.OH_Wnotplus.Subsystem)
+							switch (analyzer.pecoff_header.OH_Wnotplus.Subsystem)
 							{
 								case (ushort)IMAGE_WINDOWS_SUBSYSTEM.NATIVE:
 								{
@@ -192,9 +192,9 @@ namespace PsfTooling.PeInfo
 								}
 							}
 						}
-						else if (PEcoff_headercs.pecoff_header.OH_Wplus != null)
+						else if (analyzer.pecoff_header.OH_Wplus != null)
 						{
-							switch (PEcoff_headercs.pecoff_header.OH_Wplus.Subsystem)
+							switch (analyzer.pecoff_header.OH_Wplus.Subsystem)
 							{
 								case (ushort)IMAGE_WINDOWS_SUBSYSTEM.NATIVE:
 								{
@@ -222,9 +222,9 @@ namespace PsfTooling.PeInfo
 				}
 				// Runs even for a non-PE file, so sectionHeaderCount may still be filled when the
 				// DOS header check fails.
-				if (PEcoff_headercs != null && PEcoff_headercs.pecoff_header != null && PEcoff_headercs.pecoff_header.SectionHeaders != null)
+				if (analyzer != null && analyzer.pecoff_header != null && analyzer.pecoff_header.SectionHeaders != null)
 				{
-					this.sectionHeaderCount = PEcoff_headercs.pecoff_header.SectionHeaders.Count;
+					this.sectionHeaderCount = analyzer.pecoff_header.SectionHeaders.Count;
 				}
 			}
 			catch { }
