@@ -12,7 +12,7 @@ internal sealed class StringHasher
             // 16777619, wrapping modulo 2^32.
             hash = 2166136261;
             for(int i = 0; i < s.Length; i++)
-                hash = (uint)(s[i] ^ hash) * 16777619;
+                hash = (s[i] ^ hash) * 16777619;
         }
         return hash;
     }
